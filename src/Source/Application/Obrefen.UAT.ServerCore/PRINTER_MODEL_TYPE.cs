@@ -1,0 +1,9 @@
+namespace Obrefen.UAT.ServerCore
+{
+    internal enum PRINTER_MODEL_TYPE
+    {
+        SupportedModel = 1,
+        UnSupportedModel,
+        NewModel
+    }
+}
