@@ -388,6 +388,7 @@ namespace Obrefen.UAT.ServerCore
 				foreach (CUserGroup		uGroup in userGroups)
 				{
 					ds.Tables[CDBTables.GROUPS_TABLE].Rows.Clear();
+					ds.Tables[CDBTables.USER_GROUP_TABLE].Rows.Clear();
 					sql = String.Format("SELECT * FROM {0} WHERE {1} = '{2}' AND {3} = '{4}';", 
 						CDBTables.GROUPS_TABLE,
 						CDBFields.GROUPNAME_FIELD,
@@ -404,10 +405,11 @@ namespace Obrefen.UAT.ServerCore
 					groupID = ds.Tables[CDBTables.GROUPS_TABLE].Rows[0][CDBFields.GROUPID_FIELD].ToString();
 
 
-					sql=String.Format("SELECT * FROM {0} WHERE {1} = '{2}';", 
+					sql=String.Format("SELECT * FROM {0} WHERE {1} = '{2}' AND {3} = '{4}';", 
 									CDBTables.USER_GROUP_TABLE, 
 									CDBFields.GROUPID_FIELD, 
-									CJobDatabase.FixQuotes(groupID));
+									CJobDatabase.FixQuotes(groupID),
+									CDBFields.USERNAME_FIELD, CJobDatabase.FixQuotes(userName));
 					retVal = Database.ExecuteQuery(this.dbConnection, sql, 
 										CDBTables.USER_GROUP_TABLE, ref ds);
 					if (retVal != 0)

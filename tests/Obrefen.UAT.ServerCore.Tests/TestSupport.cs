@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Xml.Serialization;
+using Obrefen.UAT.BusinessObjects;
+using Obrefen.UAT.ServerCore;
+
+namespace Obrefen.UAT.ServerCore.Tests
+{
+    /// <summary>
+    /// What the tests share: the working directory that holds the shipped settings files,
+    /// unique names, and the XML the UI exchanges with the managers.
+    /// </summary>
+    internal static class TestSupport
+    {
+        [ModuleInitializer]
+        internal static void UseShippedSettings()
+        {
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+        }
+
+        public static string Unique(string prefix)
+        {
+            return prefix + Guid.NewGuid().ToString("N").Substring(0, 10);
+        }
+
+        public static string NewMacAddress()
+        {
+            byte[] bytes = Guid.NewGuid().ToByteArray();
+            return string.Format("{0:X2}:{1:X2}:{2:X2}:{3:X2}:{4:X2}:{5:X2}", bytes[0], bytes[1], bytes[2], bytes[3], bytes[4], bytes[5]);
+        }
+
+        public static string ToXml<T>(T value)
+        {
+            StringWriter writer = new StringWriter();
+            new XmlSerializer(typeof(T)).Serialize(writer, value);
+            return writer.ToString();
+        }
+
+        public static T FromXml<T>(string xml)
+        {
+            return (T)new XmlSerializer(typeof(T)).Deserialize(new StringReader(xml));
+        }
+
+        /// <summary>
+        /// Puts printers of a model into the database in their model group, as discovery does.
+        /// </summary>
+        public static CPrinterCollection AddDiscoveredPrinters(string modelGroupName, int count)
+        {
+            CPrinterGroup modelGroup = new CPrinterGroup();
+            modelGroup.GroupName = modelGroupName;
+            for (int i = 0; i < count; i++)
+            {
+                CPrinter printer = new CPrinter();
+                printer.MacAddress = NewMacAddress();
+                printer.IPAddress = "127.0.0." + (10 + i);
+                printer.PrinterName = "printer " + i;
+                printer.PrinterModel = modelGroupName;
+                modelGroup.printerCollection.Add(printer);
+            }
+            new CPrintersData().AddPrinters(modelGroup, false);
+            return modelGroup.printerCollection;
+        }
+    }
+}
