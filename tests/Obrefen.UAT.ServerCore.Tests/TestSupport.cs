@@ -4,19 +4,31 @@ using System.Runtime.CompilerServices;
 using System.Xml.Serialization;
 using Obrefen.UAT.BusinessObjects;
 using Obrefen.UAT.ServerCore;
+using Xunit;
+
+// The managers read and write their settings files in the working directory, which is the process's.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Obrefen.UAT.ServerCore.Tests
 {
     /// <summary>
-    /// What the tests share: the working directory that holds the shipped settings files,
+    /// What the tests share: a working directory holding copies of the shipped settings files,
     /// unique names, and the XML the UI exchanges with the managers.
     /// </summary>
     internal static class TestSupport
     {
+        public static readonly string[] SettingsFiles = { "UAT.config", "UATSchedule.config", "views.xml" };
+
         [ModuleInitializer]
         internal static void UseShippedSettings()
         {
-            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            string workDir = Path.Combine(Path.GetTempPath(), Unique("uat-tests-"));
+            Directory.CreateDirectory(workDir);
+            foreach (string file in SettingsFiles)
+            {
+                File.Copy(Path.Combine(AppContext.BaseDirectory, file), Path.Combine(workDir, file));
+            }
+            Directory.SetCurrentDirectory(workDir);
         }
 
         public static string Unique(string prefix)

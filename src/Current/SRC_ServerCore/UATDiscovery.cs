@@ -48,7 +48,7 @@ namespace Obrefen.UAT.ServerCore
 
 				// Update the offset so that we can use the IntPointer
 				// and just do the read operation below.
-				int offSet = Marshal.SizeOf(typeof(int)) + (int)pIpAddrTable;
+				long offSet = Marshal.SizeOf(typeof(int)) + (long)pIpAddrTable;
 				MIB_IPADDRROW[] ipAddrRows = new MIB_IPADDRROW[ptrIndex];
 
 				for (int i = 0; i < ptrIndex; i++)
