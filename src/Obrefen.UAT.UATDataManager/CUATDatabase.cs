@@ -68,18 +68,28 @@ namespace Obrefen.UAT.UATDataManager
 
         /// <summary>
         /// Turns the Access date literals #...# outside quoted strings into quoted literals.
+        /// The narrow no-break space that en-US puts before AM and PM becomes a plain space.
         /// </summary>
         internal static string ToPostgreSql(string sql)
         {
             StringBuilder result = new StringBuilder(sql.Length);
             bool inString = false;
+            bool inDate = false;
             foreach (char c in sql)
             {
-                if (c == '\'')
+                if (c == '\'' && !inDate)
                 {
                     inString = !inString;
                 }
-                result.Append(c == '#' && !inString ? '\'' : c);
+                if (c == '#' && !inString)
+                {
+                    inDate = !inDate;
+                    result.Append('\'');
+                }
+                else
+                {
+                    result.Append(inDate && c == '\u202F' ? ' ' : c);
+                }
             }
             return result.ToString();
         }

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Xml;
 using System.Xml.Serialization;
+using Npgsql;
 using Obrefen.UAT.BusinessObjects;
 using Obrefen.UAT.ServerCore;
 using Xunit;
@@ -29,6 +31,22 @@ namespace Obrefen.UAT.ServerCore.Tests
                 File.Copy(Path.Combine(AppContext.BaseDirectory, file), Path.Combine(workDir, file));
             }
             Directory.SetCurrentDirectory(workDir);
+        }
+
+        /// <summary>
+        /// Runs SQL on the database that UAT.config names, for data the tests set up or check
+        /// beside the managers; returns the first column of the first row.
+        /// </summary>
+        public static object Sql(string sql)
+        {
+            XmlDocument config = new XmlDocument();
+            config.Load("UAT.config");
+            using (NpgsqlConnection connection = new NpgsqlConnection(config.SelectSingleNode("//DBConnection").InnerText))
+            using (NpgsqlCommand command = new NpgsqlCommand(sql, connection))
+            {
+                connection.Open();
+                return command.ExecuteScalar();
+            }
         }
 
         public static string Unique(string prefix)
