@@ -74,8 +74,8 @@ namespace Obrefen.UAT.ServerCore.Tests
         public void CostUrlAndServerCurrency()
         {
             string url;
-            Assert.Equal(0, manager.GetConsumableCostURL("Obrefen ColorPrint 8800", out url));
-            Assert.Equal("http://localhost/supplies/colorprint8800", url);
+            Assert.Equal(0, manager.GetConsumableCostURL("Obrefen Phaser 8800", out url));
+            Assert.Equal("http://localhost/supplies/phaser8800", url);
             manager.GetConsumableCostURL("Unknown", out url);
             Assert.Equal("", url);
 

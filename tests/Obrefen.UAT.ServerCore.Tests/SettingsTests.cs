@@ -46,12 +46,12 @@ namespace Obrefen.UAT.ServerCore.Tests
         {
             string[] models; int size;
             Assert.Equal(0, settings.GetSupportedPrinterModels(out models, out size));
-            Assert.Equal(new[] { "Obrefen ColorPrint 8800", "Obrefen MonoPrint 4500" }, models.Take(2));
+            Assert.Equal(new[] { "Obrefen Phaser 8800", "Obrefen Phaser 4510" }, models.Take(2));
 
-            Assert.Equal(0, settings.SetPrinterModelsToDiscover(new[] { "Obrefen MonoPrint 4500" }, 1));
+            Assert.Equal(0, settings.SetPrinterModelsToDiscover(new[] { "Obrefen Phaser 4510" }, 1));
             Assert.Equal(0, settings.GetPrinterModelsToDiscover(out models, out size));
-            Assert.Equal(new[] { "Obrefen MonoPrint 4500" }, models);
-            Assert.Equal(0, settings.SetPrinterModelsToDiscover(new[] { "Obrefen ColorPrint 8800", "Obrefen MonoPrint 4500" }, 2));
+            Assert.Equal(new[] { "Obrefen Phaser 4510" }, models);
+            Assert.Equal(0, settings.SetPrinterModelsToDiscover(new[] { "Obrefen Phaser 8800", "Obrefen Phaser 4510" }, 2));
         }
 
         [Fact]
@@ -134,9 +134,9 @@ namespace Obrefen.UAT.ServerCore.Tests
         {
             CUsageDataManager manager = new CUsageDataManager();
             bool included;
-            Assert.Equal(0, manager.GetIsMediaCostIncluded("Obrefen ColorPrint 8800", out included));
+            Assert.Equal(0, manager.GetIsMediaCostIncluded("Obrefen Phaser 8800", out included));
             Assert.True(included);
-            manager.GetIsMediaCostIncluded("Obrefen MonoPrint 4500", out included);
+            manager.GetIsMediaCostIncluded("Obrefen Phaser 4510", out included);
             Assert.False(included);
             manager.GetIsMediaCostIncluded("Unknown model", out included);
             Assert.False(included);

@@ -310,7 +310,7 @@ namespace Obrefen.UAT.ServerCore
 				
                 for (int i = 0; i < noOfPrinters; i++)
 				{
-					node = new IntPtr(printersPointer.ToInt32() + size);
+					node = new IntPtr(printersPointer.ToInt64() + size);
 
 					size = size + Marshal.SizeOf(typeof(Printer));
 
@@ -353,7 +353,7 @@ namespace Obrefen.UAT.ServerCore
 				int i;
 				for( i = 0 ; i < numElements ; i++ )
 				{
-					nodeAddress = new IntPtr( ((IntPtr)multiSimpleObject.m_SimpleObjectArr).ToInt32() + pointerPosition );
+					nodeAddress = new IntPtr( ((IntPtr)multiSimpleObject.m_SimpleObjectArr).ToInt64() + pointerPosition );
 					pointerPosition = pointerPosition + Marshal.SizeOf(typeof(SimpleObject));					
 					Marshal.StructureToPtr(simpleObjects[i],nodeAddress,true);					
 				}
@@ -368,7 +368,7 @@ namespace Obrefen.UAT.ServerCore
 					pointerPosition = 0;
 					for( i = 0 ; i < numElements ; i++ )
 					{
-						nodeAddress = new IntPtr( ((IntPtr)multiSimpleObject.m_SimpleObjectArr).ToInt32() + pointerPosition );
+						nodeAddress = new IntPtr( ((IntPtr)multiSimpleObject.m_SimpleObjectArr).ToInt64() + pointerPosition );
 						pointerPosition = pointerPosition + Marshal.SizeOf(typeof(SimpleObject));
 						simpleObjects[i] = (SimpleObject)Marshal.PtrToStructure(nodeAddress,typeof(SimpleObject));
 					}
@@ -409,7 +409,7 @@ namespace Obrefen.UAT.ServerCore
 					printerPointer
 					))
 				{
-					node = new IntPtr(printerPointer.ToInt32());
+					node = new IntPtr(printerPointer.ToInt64());
 					printer = (Printer)Marshal.PtrToStructure(node,typeof(Printer));
 					Marshal.FreeHGlobal(printerPointer);
 					return true;
@@ -480,7 +480,7 @@ namespace Obrefen.UAT.ServerCore
 
 				for (int i = 0; i < noOfPrinters; i++)
 				{
-					node = new IntPtr(printersPointer.ToInt32() + size);
+					node = new IntPtr(printersPointer.ToInt64() + size);
 
 					size = size + Marshal.SizeOf(typeof(Printer_Struct));
 
