@@ -81,15 +81,19 @@ namespace Obrefen.UAT.ServerCore.Tests
             modelGroup.GroupName = modelGroupName;
             for (int i = 0; i < count; i++)
             {
-                CPrinter printer = new CPrinter();
-                printer.MacAddress = NewMacAddress();
-                printer.IPAddress = "127.0.0." + (10 + i);
-                printer.PrinterName = "printer " + i;
-                printer.PrinterModel = modelGroupName;
-                modelGroup.printerCollection.Add(printer);
+                modelGroup.printerCollection.Add(new CPrinter { MacAddress = NewMacAddress(), IPAddress = "127.0.0." + (10 + i), PrinterName = "printer " + i, PrinterModel = modelGroupName });
             }
             new CPrintersData().AddPrinters(modelGroup, false);
             return modelGroup.printerCollection;
+        }
+
+        /// <summary>Puts a printer stand-in into the database in its model group, as discovery does.</summary>
+        public static CPrinter AddDiscoveredPrinter(TestPrinter printer, string model)
+        {
+            CPrinterGroup modelGroup = new CPrinterGroup { GroupName = model };
+            modelGroup.printerCollection.Add(new CPrinter { MacAddress = printer.MacAddress, IPAddress = printer.Address, PrinterName = "printer " + printer.Address, PrinterModel = model });
+            new CPrintersData().AddPrinters(modelGroup, false);
+            return modelGroup.printerCollection[0];
         }
     }
 }

@@ -414,7 +414,7 @@ namespace Obrefen.UAT.ServerCore
                 if(IsCSVEnabled) //Check for whether .dat file creation is enabled.
                 {
                     CSVFilePath = uatConfig.GetCSVFilePath();  
-                    CSVFilePath = CSVFilePath + "\\" + IPAddress + ".dat";                                   
+                    CSVFilePath = Path.Combine(CSVFilePath, IPAddress + ".dat");                                   
                     string contents = "";                   
                     //Append headers if file does not exist.
                     if(!File.Exists(@CSVFilePath))
