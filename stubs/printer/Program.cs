@@ -30,6 +30,9 @@ internal static class Program
         http.Start();
         string folder = args.Length > 2 ? args[2] : null;
         new Thread(() => ServeHttp(http, folder)) { IsBackground = true }.Start();
+        // One request answered before it says it is ready, so that the first real one is answered at once.
+        Answer(Tlv(0x30, Concat(Integer(0x02, 0), Tlv(0x04, new byte[0]), Tlv(0xA0, Concat(Integer(0x02, 1), Integer(0x02, 0), Integer(0x02, 0),
+            Tlv(0x30, Tlv(0x30, Concat(Tlv(0x06, EncodeOid(HrSystemDate)), new byte[] { 0x05, 0x00 }))))))), values);
         Console.WriteLine("ready");
         while (true)
         {
