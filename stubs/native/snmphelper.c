@@ -248,6 +248,16 @@ static Answer *ask_subnet(const char *prefix, const char *community)
     return answers;
 }
 
+static void fill_printer(const Answer *answer, Printer *printer)
+{
+    memset(printer, 0, sizeof(Printer));
+    str_to_utf16(answer->ip, printer->m_IPAddress, 64);
+    str_to_utf16(answer->mac, printer->m_MacAddress, 64);
+    str_to_utf16(answer->name, printer->m_Name, 64);
+    str_to_utf16(answer->sysObjectId, printer->m_SysObjectId, 64);
+    str_to_utf16(answer->model, printer->m_PrinterModel, 64);
+}
+
 static int count_found(const Answer *answers)
 {
     int found = 0;
@@ -271,13 +281,7 @@ int DoDiscoverLocalDevices_impl(const char *community, Printer *printers, int *c
     {
         if (!answers[i].found)
             continue;
-        memset(&printers[n], 0, sizeof(Printer));
-        str_to_utf16(answers[i].ip, printers[n].m_IPAddress, 64);
-        str_to_utf16(answers[i].mac, printers[n].m_MacAddress, 64);
-        str_to_utf16(answers[i].name, printers[n].m_Name, 64);
-        str_to_utf16(answers[i].sysObjectId, printers[n].m_SysObjectId, 64);
-        str_to_utf16(answers[i].model, printers[n].m_PrinterModel, 64);
-        n++;
+        fill_printer(&answers[i], &printers[n++]);
     }
     free(answers);
     return INTEROP_SUCCESS;
@@ -292,12 +296,7 @@ int DoAddPrinterByIP_impl(const char *publicCommunity, const char *privateCommun
     ask_printer(&answer);
     if (!answer.found)
         return 0;
-    memset(printer, 0, sizeof(Printer));
-    str_to_utf16(answer.ip, printer->m_IPAddress, 64);
-    str_to_utf16(answer.mac, printer->m_MacAddress, 64);
-    str_to_utf16(answer.name, printer->m_Name, 64);
-    str_to_utf16(answer.sysObjectId, printer->m_SysObjectId, 64);
-    str_to_utf16(answer.model, printer->m_PrinterModel, 64);
+    fill_printer(&answer, printer);
     return 1;
 }
 
