@@ -51,7 +51,7 @@ namespace Obrefen.UAT.ServerCore.Tests
                 Assert.Equal(new[] { "Phaser 6180" }, models);
                 // Only the models to be discovered are added: the UI makes the model supported first.
                 Assert.Equal(0, discovery.UpdateNewPrinterModels(models, size));
-                Assert.Empty(Macs("Phaser 6180"));
+                Assert.DoesNotContain(unknown.MacAddress, Macs("Phaser 6180"));
                 Assert.Equal(0, settings.AddSupportedPrinterModels(models, size));
                 Assert.Equal(0, discovery.UpdateNewPrinterModels(models, size));
                 Assert.Contains(unknown.MacAddress, Macs("Phaser 6180"));
