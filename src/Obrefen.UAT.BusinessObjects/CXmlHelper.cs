@@ -27,7 +27,8 @@ namespace Obrefen.UAT.BusinessObjects
         }
 
         /// <summary>
-        /// Deserializes an object from the XML, or from the file it names when isFile is set.
+        /// Deserializes an object from the XML, or from the file it names when isFile is set;
+        /// null when the XML is not well formed or not of the type.
         /// </summary>
         public static object DeSerialize(Type type, string xmlOrFile, bool isFile)
         {
@@ -36,8 +37,28 @@ namespace Obrefen.UAT.BusinessObjects
             settings.XmlResolver = null;
             using (TextReader reader = isFile ? (TextReader)new StreamReader(xmlOrFile) : new StringReader(xmlOrFile))
             {
-                return new XmlSerializer(type).Deserialize(XmlReader.Create(reader, settings));
+                try
+                {
+                    return new XmlSerializer(type).Deserialize(XmlReader.Create(reader, settings));
+                }
+                catch (InvalidOperationException)
+                {
+                    return null;
+                }
             }
+        }
+
+        /// <summary>
+        /// Deserializes an object from the XML; raises a UATException with the error code when the XML is invalid.
+        /// </summary>
+        public static object DeSerialize(Type type, string xml, enErrorCodes invalidXmlError)
+        {
+            object value = DeSerialize(type, xml, false);
+            if (value == null)
+            {
+                throw new UATException(invalidXmlError);
+            }
+            return value;
         }
     }
 }

@@ -57,7 +57,7 @@ namespace Obrefen.UAT.BusinessObjects
 
         public static DiscoverySchedule DeSerializeDiscoverySchedule(string schedule)
         {
-            return (DiscoverySchedule)CXmlHelper.DeSerialize(typeof(DiscoverySchedule), schedule, false);
+            return (DiscoverySchedule)CXmlHelper.DeSerialize(typeof(DiscoverySchedule), schedule, enErrorCodes.UAT_E_SCHEDULE_NOT_FOUND);
         }
     }
 
@@ -84,7 +84,7 @@ namespace Obrefen.UAT.BusinessObjects
 
         public static JobDataDownloadSchedule DeSerializeDownloadSchedule(string schedule)
         {
-            return (JobDataDownloadSchedule)CXmlHelper.DeSerialize(typeof(JobDataDownloadSchedule), schedule, false);
+            return (JobDataDownloadSchedule)CXmlHelper.DeSerialize(typeof(JobDataDownloadSchedule), schedule, enErrorCodes.ERROR_XML_INVALID);
         }
     }
 
@@ -131,7 +131,7 @@ namespace Obrefen.UAT.BusinessObjects
 
         public static ReportSchedule DeSerializeReportSchedule(string schedule)
         {
-            return (ReportSchedule)CXmlHelper.DeSerialize(typeof(ReportSchedule), schedule, false);
+            return (ReportSchedule)CXmlHelper.DeSerialize(typeof(ReportSchedule), schedule, enErrorCodes.ERROR_XML_INVALID);
         }
     }
 

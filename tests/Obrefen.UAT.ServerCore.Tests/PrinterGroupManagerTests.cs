@@ -83,6 +83,7 @@ namespace Obrefen.UAT.ServerCore.Tests
             Assert.Equal(0, manager.AddPrinterGroup(custom));
 
             Assert.Equal(enErrorCodes.UAT_GROUP_EXIST, Assert.Throws<UATException>(() => manager.AddPrinterGroup(custom)).ErrorCode);
+            Assert.Equal(enErrorCodes.UAT_GROUP_EXIST, Assert.Throws<UATException>(() => manager.AddPrinterGroup(custom.ToUpperInvariant())).ErrorCode);
             Assert.Equal(enErrorCodes.UAT_GROUP_DOES_NOT_EXIST,
                 Assert.Throws<UATException>(() => manager.RenamePrinterGroup(TestSupport.Unique("none "), "x")).ErrorCode);
             Assert.Equal(enErrorCodes.UAT_PRINTER_GROUP_DOES_NOT_EXIST,

@@ -33,6 +33,7 @@ namespace Obrefen.UAT.ServerCore.Tests
 
             Assert.Equal((int)enErrorCodes.ERROR_PRINTER_GROUP_NOT_FOUND,
                 settings.SetJobDataDownloadSchedule(TestSupport.Unique("none "), JobDataDownloadSchedule.SerializeDownloadSchedule(schedule)));
+            Assert.Equal((int)enPgmErrorCode.UM_SET_DOWNLOAD_SCHEDULE_FAILURE, settings.SetJobDataDownloadSchedule(group, "<ReportSchedule />"));
 
             schedule.printerGroupName = "";
             Assert.Equal(0, settings.SetJobDataDownloadSchedule("", JobDataDownloadSchedule.SerializeDownloadSchedule(schedule)));
@@ -66,6 +67,7 @@ namespace Obrefen.UAT.ServerCore.Tests
             Assert.Null(config.GetReportSchedule(name));
             Assert.Equal(enErrorCodes.GEN_ERROR_NULL_FOUND, Assert.Throws<UATException>(() => config.DeleteReportSchedule("")).ErrorCode);
             Assert.Equal(enErrorCodes.GEN_ERROR_NULL_FOUND, Assert.Throws<UATException>(() => config.SaveReportSchedule("")).ErrorCode);
+            Assert.Equal(enErrorCodes.ERROR_XML_INVALID, Assert.Throws<UATException>(() => config.SaveReportSchedule("<ReportSchedule>")).ErrorCode);
         }
 
         [Fact]
@@ -143,6 +145,7 @@ namespace Obrefen.UAT.ServerCore.Tests
             Assert.Equal((int)enPgmErrorCode.ERROR_UI_LAYOUT_NOT_FOUND, manager.GetLayout("en", name, out xml));
             Assert.Equal((int)enPgmErrorCode.ERROR_UI_LAYOUT_NOT_FOUND, manager.DeleteLayout("en", name));
             Assert.Equal((int)enPgmErrorCode.UM_INVALID_UI_LAYOUT_NAME, manager.SaveLayout("en", "", "x"));
+            Assert.Equal((int)enPgmErrorCode.ERROR_XML_INVALID, manager.SaveLayout("en", name, "<CUILayout>"));
         }
     }
 }

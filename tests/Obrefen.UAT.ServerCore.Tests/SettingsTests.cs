@@ -101,6 +101,7 @@ namespace Obrefen.UAT.ServerCore.Tests
             }
             Assert.Equal(expected, stored.nextOccurance);
             Assert.True(stored.scheduleOption.enable);
+            Assert.Equal((int)enErrorCodes.UAT_E_DISCOVERY_SCHEDULE_FAILED, settings.SetDiscoverySchedule("not xml"));
         }
 
         [Fact]

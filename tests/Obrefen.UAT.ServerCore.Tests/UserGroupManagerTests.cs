@@ -71,6 +71,8 @@ namespace Obrefen.UAT.ServerCore.Tests
             Assert.Equal(0, manager.AddUsersToGroup(TestSupport.ToXml(new CUserCollection { new CUser { UserName = user } }), group));
 
             Assert.Equal(enErrorCodes.GroupExist, Assert.Throws<UATException>(() => manager.AddUserGroup(group)).ErrorCode);
+            Assert.Equal(enErrorCodes.GroupExist, Assert.Throws<UATException>(() => manager.AddUserGroup(group.ToUpperInvariant())).ErrorCode);
+            Assert.Single(GetGroups(), g => g.GroupName == group);
             Assert.Equal(enErrorCodes.GroupNameExists, Assert.Throws<UATException>(() => manager.RenameUserGroup(group, other)).ErrorCode);
             Assert.Equal(enErrorCodes.GroupRenameFailed,
                 Assert.Throws<UATException>(() => manager.RenameUserGroup(TestSupport.Unique("none "), "x")).ErrorCode);
