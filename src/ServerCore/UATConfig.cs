@@ -85,7 +85,7 @@ namespace Obrefen.UAT.ServerCore
                 if ((null == configFile.appSettings.csvpathSettings.csvFilePath)||(configFile.appSettings.csvpathSettings.csvFilePath.Trim()==string.Empty)||(configFile.appSettings.csvpathSettings.csvFilePath.Trim().ToLower()=="default"))
                 {
                     execFile=Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                    execFile=execFile+ "\\Download";
+                    execFile=Path.Combine(execFile, "Download");
                     csvFileDir=new DirectoryInfo(execFile);
                     if (!csvFileDir.Exists)
                         csvFileDir.Create();
@@ -98,7 +98,7 @@ namespace Obrefen.UAT.ServerCore
             catch//if error then set default path
             {
                 execFile=Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                execFile=execFile+ "\\Download";
+                execFile=Path.Combine(execFile, "Download");
                 csvFileDir=new DirectoryInfo(execFile);
                 if (!csvFileDir.Exists)
                     csvFileDir.Create();
@@ -196,7 +196,7 @@ namespace Obrefen.UAT.ServerCore
 					{
 						strColl.Add(Win32IPConfig.GetBroadcastAddress(subNets[i], subnetmask));	
 					}
-					if (subNets[i].EndsWith(".255"))
+					if (subNets[i].EndsWith(".255") && subNets[i] != "255.255.255.255")
 					{
 						strColl.Add(subNets[i]);	
 					}

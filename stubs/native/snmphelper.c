@@ -41,6 +41,7 @@ static void init_library(void)
     netsnmp_ds_set_boolean(NETSNMP_DS_LIBRARY_ID, NETSNMP_DS_LIB_DISABLE_PERSISTENT_LOAD, 1);
     netsnmp_ds_set_boolean(NETSNMP_DS_LIBRARY_ID, NETSNMP_DS_LIB_DISABLE_PERSISTENT_SAVE, 1);
     snmp_disable_log();
+    setenv("MIBS", "", 1); /* no MIB is needed: numeric OIDs only */
     init_snmp("uatstub");
 }
 

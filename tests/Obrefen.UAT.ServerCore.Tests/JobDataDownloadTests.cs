@@ -68,8 +68,11 @@ namespace Obrefen.UAT.ServerCore.Tests
             string user = TestSupport.Unique("u");
             using (TestPrinter printer = new TestPrinter("127.0.0.61", TestPrinter.SupportedSysObjectId, "Obrefen Phaser 8800DN;PS", DownloadEnabled))
             {
-                TestSupport.AddDiscoveredPrinter(printer, TestPrinter.SupportedModel);
-                File.WriteAllText(Path.Combine(printer.Folder, "jobacct.xml"), JobFiles.Xml(TestPrinter.SupportedModel, TwoJobs(user)));
+                CPrinter added = TestSupport.AddDiscoveredPrinter(printer, TestPrinter.SupportedModel);
+                // A copy job is not a print job: it is left out.
+                File.WriteAllText(Path.Combine(printer.Folder, "jobacct.xml"),
+                    JobFiles.Xml(TestPrinter.SupportedModel, TwoJobs(user).Append(new Job { Type = "Copy", User = user }).ToArray()));
+                Assert.Equal(Path.Combine(Directory.GetCurrentDirectory(), "127.0.0.61.xml"), new CXMLJobDataDownload().DownloadJobRecords(added));
 
                 Assert.Equal(JOB_DATA_DOWNLOAD_STATUS.JobDataDownloadComplete, Download(printer.MacAddress, printer.MacAddress));
                 // A second download of the same file stores nothing twice.
@@ -91,8 +94,11 @@ namespace Obrefen.UAT.ServerCore.Tests
                 Assert.Equal(DateTime.Today, stored.LastDownloadDate.Date);
                 string[] csv = File.ReadAllLines(Path.Combine(csvPath, "127.0.0.61.dat")).Where(l => l != "").ToArray();
                 Assert.Equal(3, csv.Length);
-                Assert.StartsWith("MAC_ADDRESS\tUSER_NAME", csv[0]);
-                Assert.Contains(user, csv[2]);
+                string[] header = csv[0].Split('\t'), row = csv[2].Split('\t');
+                Assert.Equal(header.Length, row.Length);
+                var values = header.Zip(row).ToDictionary(column => column.First, column => column.Second);
+                Assert.Equal((user, TestPrinter.SupportedModel, "0.5", 0.35, 0.3), (values["USER_NAME"], values["PRINTER_MODEL"], values["JAT_STD_BLACK_USED"],
+                    Math.Round(double.Parse(values["JAT_TOTAL_JOB_COST"]), 6), Math.Round(double.Parse(values["JAT_MEDIA_COST"]), 6)));
             }
         }
 
@@ -108,6 +114,9 @@ namespace Obrefen.UAT.ServerCore.Tests
                 new CPrinterGroupManager().AddPrinterGroup(group);
                 new CPrintersData().AddPrintersToGroup(new CPrinterCollection { stored }, group);
                 File.WriteAllText(Path.Combine(printer.Folder, "jobacct.dat"), JobFiles.Dat(TwoJobs(user)));
+                string file = new CHttpJobDataDownload().DownloadJobRecords(stored);
+                Assert.Equal(Path.Combine(Directory.GetCurrentDirectory(), "127.0.0.62.dat"), file);
+                File.Delete(file);
 
                 Assert.Equal(JOB_DATA_DOWNLOAD_STATUS.JobDataDownloadComplete, Download(group, printer.MacAddress));
                 CUsageSummary summary;
@@ -127,14 +136,19 @@ namespace Obrefen.UAT.ServerCore.Tests
                 new[] { DownloadEnabled }.Concat(JobFiles.Pwg(TwoJobs(pwgUser))).ToArray()))
             using (TestPrinter gpid = new TestPrinter("127.0.0.64", MonoSysObjectId, "Obrefen Phaser 4510DT;PCL",
                 new[] { DownloadEnabled }.Concat(JobFiles.Gpid(TwoJobs(gpidUser))).ToArray()))
+            using (TestPrinter disabled = new TestPrinter("127.0.0.68", TestPrinter.SupportedSysObjectId, "Obrefen Phaser 8800DN;PS", DownloadEnabled))
             {
                 TestSupport.AddDiscoveredPrinter(pwg, TestPrinter.SupportedModel);
                 TestSupport.AddDiscoveredPrinter(gpid, MonoModel);
+                TestSupport.AddDiscoveredPrinter(disabled, TestPrinter.SupportedModel);
+                File.WriteAllText(Path.Combine(disabled.Folder, "jobacct.xml"), JobFiles.Xml(TestPrinter.SupportedModel, TwoJobs(pwgUser)));
+                Assert.Equal(0, manager.EnablePrinter(disabled.MacAddress, false));
 
-                // All printers: every printer of a model group.
+                // All printers: every printer of a model group that may be downloaded.
                 Assert.Equal(0, manager.StartJobDataDownload(""));
                 Assert.Equal(JOB_DATA_DOWNLOAD_STATUS.JobDataDownloadComplete, WaitForDownload(pwg.MacAddress));
                 Assert.Equal(JOB_DATA_DOWNLOAD_STATUS.JobDataDownloadComplete, WaitForDownload(gpid.MacAddress));
+                WaitForDownload(disabled.MacAddress);
 
                 CUsageSummary summary;
                 CUsageRecordCollection jobs = PrinterUsage(pwg.MacAddress, out summary);
@@ -144,6 +158,7 @@ namespace Obrefen.UAT.ServerCore.Tests
                 jobs = PrinterUsage(gpid.MacAddress, out summary);
                 Assert.Equal(new[] { gpidUser, gpidUser }, jobs.Select(j => j.USER_NAME));
                 Assert.Equal(new[] { "Paper", "Paper" }, jobs.Select(j => j.JAT_MEDIA_TYPE));
+                Assert.Empty(PrinterUsage(disabled.MacAddress, out summary));
             }
         }
 

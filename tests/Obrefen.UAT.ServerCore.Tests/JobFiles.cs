@@ -8,6 +8,7 @@ namespace Obrefen.UAT.ServerCore.Tests
     /// <summary>A print job as a printer records it.</summary>
     internal sealed class Job
     {
+        public string Type = "Print";
         public string User = "ann";
         public string Document = "report.pdf";
         public string Host = "host-1";
@@ -39,7 +40,7 @@ namespace Obrefen.UAT.ServerCore.Tests
             foreach (Job job in jobs)
             {
                 xml.AppendFormat(CultureInfo.InvariantCulture,
-                    "<jar:JobRecord><jar:JobType>Print</jar:JobType><jar:JobIndex>{0}</jar:JobIndex><jar:DocumentName>{1}</jar:DocumentName>" +
+                    "<jar:JobRecord><jar:JobType>{13}</jar:JobType><jar:JobIndex>{0}</jar:JobIndex><jar:DocumentName>{1}</jar:DocumentName>" +
                     "<jar:Origin>{2}</jar:Origin><jar:Protocol>{3}</jar:Protocol><jar:JobOwner>{4}</jar:JobOwner>" +
                     "<jar:Media><jar:MediaType>{5}</jar:MediaType><jar:MediaSize>{6}</jar:MediaSize></jar:Media>" +
                     "<jar:StartTime>{7}</jar:StartTime><jar:EndTime>{8}</jar:EndTime><jar:SidesPrinted>{9}</jar:SidesPrinted>" +
@@ -48,7 +49,7 @@ namespace Obrefen.UAT.ServerCore.Tests
                     "<jar:Consumable><jar:Name>StandardCyan</jar:Name><jar:Usage>{12}</jar:Usage></jar:Consumable>" +
                     "</jar:Consumables></jar:JobRecord>\n",
                     index++, job.Document, job.Host, job.Protocol, job.User, job.MediaType, job.MediaSize,
-                    Time(job.End.AddMinutes(-1)), Time(job.End), job.Sides, job.Sheets, job.BlackUsed, job.CyanUsed);
+                    Time(job.End.AddMinutes(-1)), Time(job.End), job.Sides, job.Sheets, job.BlackUsed, job.CyanUsed, job.Type);
             }
             return xml.Append("</jar:JobRecords></JobAccountingLog>\n").ToString();
         }

@@ -39,6 +39,10 @@ namespace Obrefen.UAT.ServerCore.Tests
             Assert.Equal(0, settings.GetDiscoveryScope(out scope, out size, out isBroadcast));
             Assert.Equal(new[] { "127.0.0.255", "255.255.255.255" }, scope);
             Assert.True(isBroadcast);
+            // Saved back as read, the scope stays as it is.
+            Assert.Equal(0, settings.SetDiscoveryScope(scope, size, isBroadcast));
+            Assert.Equal(0, settings.GetDiscoveryScope(out scope, out size, out isBroadcast));
+            Assert.Equal(new[] { "127.0.0.255", "255.255.255.255" }, scope);
         }
 
         [Fact]
@@ -128,6 +132,11 @@ namespace Obrefen.UAT.ServerCore.Tests
             Assert.Equal(0, manager.SetSNMPCommunityName("public", csvPath, false));
             manager.GetSNMPCommunityName(out community, out path, out enabled);
             Assert.Equal(("public", false), (community, enabled));
+            // The default folder is Download beside the assembly.
+            Assert.Equal(0, manager.SetSNMPCommunityName("public", "default", false));
+            manager.GetSNMPCommunityName(out community, out path, out enabled);
+            Assert.Equal(Path.Combine(Path.GetDirectoryName(typeof(CUsageDataManager).Assembly.Location), "Download"), path);
+            Assert.True(Directory.Exists(path));
         }
 
         [Fact]

@@ -77,6 +77,8 @@ namespace Obrefen.UAT.ServerCore.Tests
             layout.m_startDate.m_dateTime = layout.m_endDate.m_dateTime = new DateTime(2026, 11, 2);
             layout.m_dayOfWeek = new CUILayoutDayOfWeek();
             layouts.SaveLayout("en", oneDay, layout.Serialize(null));
+            string weekdays = TestSupport.Unique("Weekdays ");
+            layouts.SaveLayout("en", weekdays, new CUILayout { m_viewName = weekdays, m_dayOfWeek = new CUILayoutDayOfWeek { m_tuesday = 1 } }.Serialize(null));
 
             string data, summary;
             Assert.Equal(0, manager.GetPrinterUsageData(macAddress, tuesdays, out data, out summary));
@@ -86,6 +88,9 @@ namespace Obrefen.UAT.ServerCore.Tests
             Assert.Equal(userA == expected[0] ? new[] { userA, userA, userB } : new[] { userB, userA, userA }, Users(data));
             manager.GetPrinterUsageData(macAddress, oneDay, out data, out summary);
             Assert.Equal(new[] { userA }, Users(data));
+            // Weekdays without dates.
+            Assert.Equal(0, manager.GetPrinterUsageData(macAddress, weekdays, out data, out summary));
+            Assert.Equal(new[] { userB }, Users(data));
         }
 
         [Fact]

@@ -68,7 +68,7 @@ namespace Obrefen.UAT.ServerCore
                             {
                                 url = "http://"+ ipAddressV4 +"/"+ datFileName;
                             }
-                            filePath =  Directory.GetCurrentDirectory() + @"\" + ipAddressV4 + ".dat";
+                            filePath =  Path.Combine(Directory.GetCurrentDirectory(), ipAddressV4 + ".dat");
 
                             myWebClient.DownloadFile(url,filePath);
                             return filePath;
@@ -94,7 +94,7 @@ namespace Obrefen.UAT.ServerCore
                             {
                                 url = "http://[" + ipAddressV6 + "]/" + datFileName;
                             }
-                            filePath = Directory.GetCurrentDirectory() + @"\" + ipAddressV6.Replace(':', '_') + ".dat";
+                            filePath = Path.Combine(Directory.GetCurrentDirectory(), ipAddressV6.Replace(':', '_') + ".dat");
 
                             myWebClient.DownloadFile(url, filePath);
                         }

@@ -172,7 +172,7 @@ namespace Obrefen.UAT.ServerCore
                             {
                                 url = "http://" + ipAddressV4 + "/" + xmlFileName;
                             }
-                            filePath = Directory.GetCurrentDirectory() + @"\" + ipAddressV4 + ".xml";
+                            filePath = Path.Combine(Directory.GetCurrentDirectory(), ipAddressV4 + ".xml");
 
                             myWebClient.DownloadFile(url, filePath);
                             return filePath;
@@ -198,7 +198,7 @@ namespace Obrefen.UAT.ServerCore
                             {
                                 url = "http://[" + ipAddressV6 + "]/" + xmlFileName;
                             }
-                            filePath = Directory.GetCurrentDirectory() + @"\" + ipAddressV6.Replace(':', '_') + ".xml";
+                            filePath = Path.Combine(Directory.GetCurrentDirectory(), ipAddressV6.Replace(':', '_') + ".xml");
 
                             myWebClient.DownloadFile(url, filePath);
                         }
@@ -301,7 +301,7 @@ namespace Obrefen.UAT.ServerCore
 
                 while(tNavIter.MoveNext())
                 {
-                    xmlFileRecord = new CDownloadedJobRecord();
+                    xmlFileRecord = null;
 
                     //check the job type.
                     xPath = tNavIter.Current.Compile(xpathJobType);	
@@ -318,6 +318,7 @@ namespace Obrefen.UAT.ServerCore
                     {
                         if(String.Compare(tNavJobIter.Current.Value,jobTypePrint,true)==0)
                         {
+                            xmlFileRecord = new CDownloadedJobRecord();
                             FillJobRecord(tNavIter.Current, subscriptionNSMgr, ref xmlFileRecord);
                         }
                     }

@@ -63,7 +63,8 @@ namespace Obrefen.UAT.ServerCore
 						if(printerGroup.IsModelGroup)
 						{
 							foreach(CPrinter p in printerGroup.printerCollection)
-								manager.StartJobDataDownloadThread(p);
+								if(p.CanDownload)
+									manager.StartJobDataDownloadThread(p);
 						}
 					}					
 				}

@@ -2660,7 +2660,7 @@ namespace Obrefen.UAT.ServerCore
 
             if (daysFilter != "")
             {
-                filter = "(" + timeFilter + " AND  ( " + daysFilter + " ) )";
+                filter = "(" + (timeFilter == "" ? "" : timeFilter + " AND ") + " ( " + daysFilter + " ) )";
             }
             else
             {
