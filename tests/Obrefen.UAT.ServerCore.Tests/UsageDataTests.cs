@@ -141,6 +141,9 @@ namespace Obrefen.UAT.ServerCore.Tests
             Assert.Equal(2, records.Count);
             manager.GetReportUsageRecords(new[] { "Plain Paper A4" }, 0, new[] { "LPR" }, printers, new StringCollection { userB }, null, "11/1/2026", "11/30/2026", out records);
             Assert.Equal(new[] { userB }, records.Select(r => r.USER_NAME));
+            // Media names shorter than "Plain Paper", first and after another.
+            manager.GetReportUsageRecords(new[] { "Label A4", "Transparency A4", "Film A4" }, 0, anyProtocol, printers, null, null, "11/1/2026", "11/30/2026", out records);
+            Assert.Equal(new uint[] { 3 }, records.Select(r => r.JAT_SHEETS_PRINTED));
             manager.GetReportUsageRecords(null, 0, null, null, new StringCollection { userA }, null, "11/1/2026", "11/30/2026", out records);
             Assert.Equal(2, records.Count);
             Assert.Equal(enErrorCodes.ReportInsufficientInput,

@@ -2270,7 +2270,7 @@ namespace Obrefen.UAT.ServerCore
                             {
                                 filter = "JAT_MEDIA_TYPE+' '+JAT_MEDIA_SIZE='" + med + "'";
                                 filter = filter + ' ' + "OR JAT_CUSTOM_TYPE+' '+JAT_MEDIA_SIZE='" + med + "'";
-                                if (string.Compare(med.Substring(0, plainpaper.Length), plainpaper) == 0)
+                                if (med.StartsWith(plainpaper))
                                 {
                                     custom = med.Replace(med.Substring(0, plainpaper.Length), paper);
                                     filter = filter + ' ' + "OR JAT_MEDIA_TYPE+' '+JAT_MEDIA_SIZE='" + custom + "'";
@@ -2282,7 +2282,7 @@ namespace Obrefen.UAT.ServerCore
                             {
                                 filter = filter + ' ' + "OR JAT_MEDIA_TYPE+' '+JAT_MEDIA_SIZE='" + med + "'";
                                 filter = filter + ' ' + "OR JAT_CUSTOM_TYPE+' '+JAT_MEDIA_SIZE='" + med + "'";
-                                if (string.Compare(med.Substring(0, plainpaper.Length), plainpaper) == 0)
+                                if (med.StartsWith(plainpaper))
                                 {
                                     custom = med.Replace(med.Substring(0, plainpaper.Length), paper);
                                     filter = filter + ' ' + "OR JAT_MEDIA_TYPE+' '+JAT_MEDIA_SIZE='" + custom + "'";
