@@ -163,6 +163,30 @@ namespace Obrefen.UAT.ServerCore.Tests
         }
 
         [Fact]
+        public void StoringJobsTellsADateChangeAndAFailure()
+        {
+            CPrinter printer = TestSupport.AddDiscoveredPrinters(TestPrinter.SupportedModel, 1)[0];
+            printer.LastJobDate = DateTime.Today;
+            CDownloadedJobRecordCollection jobs = new CDownloadedJobRecordCollection();
+            jobs.Add(new CDownloadedJobRecord { UserName = TestSupport.Unique("u"), EndTime = DateTime.Today.AddDays(-1) });
+            bool dateChange = false;
+            new CJobDatabase().AddJobRecords(printer, jobs, ref dateChange);
+            Assert.True(dateChange);
+
+            // The database is not reachable.
+            string config = File.ReadAllText("UAT.config");
+            File.WriteAllText("UAT.config", config.Replace("Port=5432", "Port=1"));
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => new CJobDatabase().AddJobRecords(printer, jobs, ref dateChange));
+            }
+            finally
+            {
+                File.WriteAllText("UAT.config", config);
+            }
+        }
+
+        [Fact]
         public void DownloadStatusesTellWhatHappened()
         {
             string user = TestSupport.Unique("u");

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Obrefen.UAT.BusinessObjects;
@@ -87,6 +88,18 @@ namespace Obrefen.UAT.ServerCore.Tests
             string[] expected = new[] { userA, userB }.OrderBy(u => u, StringComparer.Ordinal).ToArray();
             Assert.Equal(userA == expected[0] ? new[] { userA, userA, userB } : new[] { userB, userA, userA }, Users(data));
             manager.GetPrinterUsageData(macAddress, oneDay, out data, out summary);
+            Assert.Equal(new[] { userA }, Users(data));
+            // The same day on a machine whose culture writes dates otherwise.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                manager.GetPrinterUsageData(macAddress, oneDay, out data, out summary);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             Assert.Equal(new[] { userA }, Users(data));
             // Weekdays without dates.
             Assert.Equal(0, manager.GetPrinterUsageData(macAddress, weekdays, out data, out summary));

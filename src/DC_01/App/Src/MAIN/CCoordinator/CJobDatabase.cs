@@ -98,10 +98,11 @@ namespace Obrefen.UAT.ServerCore
                 // Getting the CustomCostCollection Collection
                 CUsageRecordCollection usageRecordCollection = GetPrinterUsageRecords(printer.MacAddress,  null);
 
-                AddJobRecordsToDatabase(printer, jobRecordCollection, bDateChange, usageRecordCollection);
+                AddJobRecordsToDatabase(printer, jobRecordCollection, ref bDateChange, usageRecordCollection);
             }
             catch
             {
+                throw;
             }
         }
 
@@ -111,7 +112,7 @@ namespace Obrefen.UAT.ServerCore
         /// </summary>
         /// <param name="printer">The printer name</param>
         /// <param name="jobRecordCollection">The collection of  to be inserted into the database.</param>
-        public void AddJobRecordsToDatabase(CPrinter printer, CDownloadedJobRecordCollection jobRecordCollection, bool bDateChange, CUsageRecordCollection usageRecordCollection)
+        public void AddJobRecordsToDatabase(CPrinter printer, CDownloadedJobRecordCollection jobRecordCollection, ref bool bDateChange, CUsageRecordCollection usageRecordCollection)
         {
             DataSet dataSet = null;
              
@@ -2607,10 +2608,10 @@ namespace Obrefen.UAT.ServerCore
                 else
                 {
                     // When the from and to dates are the same, the entire day is selected.
-                    String onlyDate = uiLayout.m_startDate.m_dateTime.Date.ToString(); //Takes only the date
+                    String onlyDate = uiLayout.m_startDate.m_dateTime.Date.ToString(provider); //Takes only the date
                     String onlyTimeFrom = onlyDate; // stores the start date
                     DateTime tempTime = new DateTime(uiLayout.m_endDate.m_dateTime.Year, uiLayout.m_endDate.m_dateTime.Month, uiLayout.m_endDate.m_dateTime.Day, 23, 59, 59); //takes the end time with hours, mins and secs. and stoes it in tempTime variable.
-                    String onlyTimeTo = tempTime.ToString(); // to store the end date
+                    String onlyTimeTo = tempTime.ToString(provider); // to store the end date
                     timeFilter = "( JAT_END_TIME BETWEEN #" + onlyTimeFrom + "# AND #" + onlyTimeTo + "#)";
                 }
             }
