@@ -68,6 +68,22 @@ namespace Obrefen.UAT.ServerCore.Tests
             Assert.Equal(0, manager.UpdateConsumableCapacity("en", TestSupport.ToXml(capacities)));
             CConsumableCapacity stored = Assert.Single(new CConsumableCostQuery().GetConsumableCapacities(model));
             Assert.Equal(3000, stored.Capacity);
+
+            // A fractional capacity on a machine whose culture writes a decimal comma.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                capacities[0].Capacity = 2500.5;
+                Assert.Equal(0, manager.UpdateConsumableCapacity("en", TestSupport.ToXml(capacities)));
+                capacities[0].ConsumableName = "Fuser";
+                Assert.Equal(0, manager.UpdateConsumableCapacity("en", TestSupport.ToXml(capacities)));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Equal(new[] { 2500.5, 2500.5 }, new CConsumableCostQuery().GetConsumableCapacities(model).Select(c => c.Capacity));
         }
 
         [Fact]

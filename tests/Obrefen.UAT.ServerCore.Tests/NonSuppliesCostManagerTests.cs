@@ -35,6 +35,20 @@ namespace Obrefen.UAT.ServerCore.Tests
             Assert.Equal("Service", stored.CostName);
             Assert.Equal(120.5, stored.Cost);
             Assert.Equal(new DateTime(2026, 3, 14), stored.IncurredDate);
+
+            // An insert that fails leaves the printer's costs as they were.
+            TestSupport.Sql("ALTER TABLE NON_CONSUMABLE_COST ADD CONSTRAINT no_toner CHECK (NC_COST_NAME <> 'Toner')");
+            try
+            {
+                costs.Insert(0, Cost(mac, "Toner", 10, new DateTime(2026, 11, 2)));
+                Assert.Equal(enErrorCodes.DB_RETURN_ERROR, Assert.Throws<UATException>(() => manager.UpdateNonSuppliesCost(TestSupport.ToXml(costs))).ErrorCode);
+            }
+            finally
+            {
+                TestSupport.Sql("ALTER TABLE NON_CONSUMABLE_COST DROP CONSTRAINT no_toner");
+            }
+            manager.GetNonSuppliesCost(mac, out xml);
+            Assert.Equal("Service", Assert.Single(TestSupport.FromXml<CNonSuppliesCostCollection>(xml)).CostName);
         }
 
         [Fact]

@@ -62,6 +62,15 @@ namespace Obrefen.UAT.ServerCore.Tests
             Assert.True(modelGroup.IsModelGroup);
             Assert.Equal(Macs(new CPrinterGroup { printerCollection = printers }), Macs(modelGroup));
             Assert.Equal("127.0.0.10", modelGroup.printerCollection.Single(p => p.MacAddress == first.MacAddress).IPAddress);
+
+            // Taken out of its model group, a printer is found again beside a new one: both are in the group.
+            Assert.Equal(0, manager.RemovePrinterFromGroup(first.MacAddress, model, false));
+            CPrinter added = new CPrinter { MacAddress = TestSupport.NewMacAddress(), IPAddress = "127.0.0.12", PrinterName = "new", PrinterModel = model };
+            CPrinterGroup found = new CPrinterGroup { GroupName = model, printerCollection = new CPrinterCollection { first, added } };
+            Assert.Equal(2, new CPrintersData().AddPrinters(found, false));
+            CPrinterGroup again = GetGroup(model);
+            Assert.Equal(new[] { first.MacAddress, second.MacAddress, added.MacAddress }.OrderBy(m => m), Macs(again));
+            Assert.Equal("new", again.printerCollection.Single(p => p.MacAddress == added.MacAddress).PrinterName);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Obrefen.UAT.BusinessObjects;
 using Xunit;
@@ -61,6 +62,16 @@ namespace Obrefen.UAT.ServerCore.Tests
             Assert.True(index >= 0);
             Assert.Equal("Usage by printer", config.GetAllReportNames()[index]);
             Assert.Equal(name + ".pdf", config.GetAllScheduledReportFileNames()[index]);
+            // A quarterly report whose day of this month has passed: three months on.
+            if (DateTime.Today.Day > 1)
+            {
+                report.scheduleOption.monthlyEnable = false;
+                report.scheduleOption.quarterlyEnable = true;
+                report.scheduleOption.quarterDay = 1;
+                config.SaveReportSchedule(ReportSchedule.SerializeReportSchedule(report));
+                Assert.Equal(DateTime.Today.AddDays(1 - DateTime.Today.Day).AddMonths(3),
+                    ReportSchedule.DeSerializeReportSchedule(config.GetReportSchedule(name)).nextOccurance);
+            }
 
             config.DeleteReportSchedule(name);
             Assert.DoesNotContain(name, config.GetAllScheduledReportNames());
@@ -146,6 +157,25 @@ namespace Obrefen.UAT.ServerCore.Tests
             Assert.Equal((int)enPgmErrorCode.ERROR_UI_LAYOUT_NOT_FOUND, manager.DeleteLayout("en", name));
             Assert.Equal((int)enPgmErrorCode.UM_INVALID_UI_LAYOUT_NAME, manager.SaveLayout("en", "", "x"));
             Assert.Equal((int)enPgmErrorCode.ERROR_XML_INVALID, manager.SaveLayout("en", name, "<CUILayout>"));
+
+            // With every layout deleted, a layout can be saved again.
+            string views = File.ReadAllText(CUILayoutManager.UI_LAYOUT_FILE);
+            try
+            {
+                manager.GetAllLayoutNames("en", out names, out size);
+                foreach (string layoutName in names)
+                {
+                    Assert.Equal(0, manager.DeleteLayout("en", layoutName));
+                }
+                Assert.Equal(0, manager.GetAllLayoutNames("en", out names, out size));
+                Assert.Equal(0, size);
+                Assert.Equal(0, manager.SaveLayout("en", name, layout.Serialize(null)));
+                Assert.Equal(0, manager.GetLayout("en", name, out xml));
+            }
+            finally
+            {
+                File.WriteAllText(CUILayoutManager.UI_LAYOUT_FILE, views);
+            }
         }
     }
 }

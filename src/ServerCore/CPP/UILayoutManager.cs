@@ -32,7 +32,7 @@ namespace Obrefen.UAT.ServerCore
 			try
 			{
 				CUILayoutCollection views = CUILayoutCollection.DeSerialize(UI_LAYOUT_FILE, true);				
-				if(views != null && views.Count > 0)
+				if(views != null)
 				{						
 					layoutNames = new string[views.Count];
 					int i = 0;
@@ -79,7 +79,7 @@ namespace Obrefen.UAT.ServerCore
 			try
 			{
 				CUILayoutCollection views = CUILayoutCollection.DeSerialize(UI_LAYOUT_FILE, true);				
-				if(views != null && views.Count > 0)
+				if(views != null)
 				{						
 					foreach(CUILayout view in views)
 					{
@@ -129,7 +129,7 @@ namespace Obrefen.UAT.ServerCore
 			try
 			{
 				CUILayoutCollection views = CUILayoutCollection.DeSerialize(UI_LAYOUT_FILE, true);				
-				if(views != null && views.Count > 0)
+				if(views != null)
 				{						
 					int i = 0;
 					foreach(CUILayout view in views)
@@ -184,7 +184,7 @@ namespace Obrefen.UAT.ServerCore
 			try
 			{
 				CUILayoutCollection views = CUILayoutCollection.DeSerialize(UI_LAYOUT_FILE, true);				
-				if(views != null && views.Count > 0)
+				if(views != null)
 				{						
 					bool bFound = false;
 					int i = 0;

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Globalization;
 using System.Collections.Specialized;
+using System.Transactions;
 using Obrefen.UAT.UATDataManager;
 using Obrefen.UAT.BusinessObjects;
 
@@ -221,6 +222,7 @@ namespace Obrefen.UAT.ServerCore
             int		iRetVal;
 
             CUATDataSet	objUATDataSet = null;
+            TransactionScope objTransaction = null;
 
             enErrorCodes enRetVal;
             try
@@ -244,7 +246,8 @@ namespace Obrefen.UAT.ServerCore
 
                 UATException expRetVal;
 
-                //Delete the existing records of each printer in the collection.
+                //Delete the existing records of each printer in the collection and store the new ones, all or nothing.
+                objTransaction = new TransactionScope();
                 StringCollection objPrinterMacAddresses = null;
                 objPrinterMacAddresses = new StringCollection();
 
@@ -292,6 +295,8 @@ namespace Obrefen.UAT.ServerCore
                         }
                     }
                 }
+                objTransaction.Complete();
+                objTransaction.Dispose();
 
                 objUATDataSet.Dispose();
                 objUATDataSet = null;
@@ -299,6 +304,10 @@ namespace Obrefen.UAT.ServerCore
             }
             catch
             {
+                if (objTransaction != null)
+                {
+                    objTransaction.Dispose();
+                }
                 if (objUATDataSet != null)
                 {
                     objUATDataSet.Dispose();

@@ -450,6 +450,14 @@ namespace Obrefen.UAT.ServerCore
                 //add it to the tables
                 foreach (CPrinter prn in newCollection)
                 {
+                    //a printer already in the printer table (through another group) only joins this group
+                    strQuery = string.Format("SELECT * FROM {0} WHERE {1} = '{2}';",
+                                                "PRINTER", "MAC_ADDRESS", EscapeQuotes(prn.MacAddress));
+                    iRetVal = uatDataBase.ExecuteQuery(dbConnection, strQuery, "PRINTER", ref dsList);
+                    if (iRetVal != 0)
+                    {
+                        throw new UATException(enErrorCodes.UAT_DATABASE_ERROR);
+                    }
                     System.Data.DataRow drEmpty = dsList.Tables["PRINTER"].NewRow();
                     drEmpty["PRINTER_NAME"] = prn.PrinterName;
                     drEmpty["PRINTER_MODEL"] = prn.PrinterModel;
@@ -465,7 +473,10 @@ namespace Obrefen.UAT.ServerCore
                         drEmpty["DOWNLOAD_STATUS"] = 1;
                         drEmpty["CAN_DOWNLOAD"] = true;
                     }
-                    dsList.Tables["PRINTER"].Rows.Add(drEmpty);
+                    if (dsList.Tables["PRINTER"].Rows.Find(prn.MacAddress) == null)
+                    {
+                        dsList.Tables["PRINTER"].Rows.Add(drEmpty);
+                    }
 
                     drEmpty = dsList.Tables["PRINTER_GROUP"].NewRow();
                     drEmpty["GROUP_ID"] = groupID;
@@ -476,11 +487,19 @@ namespace Obrefen.UAT.ServerCore
 
                 if (dsList.Tables["PRINTER"].Rows.Count != 0)
                 {
-                    uatDataBase.ExecuteNonQuery(dbConnection, "", "PRINTER", ref dsList);
+                    iRetVal = uatDataBase.ExecuteNonQuery(dbConnection, "", "PRINTER", ref dsList);
+                    if (iRetVal != 0)
+                    {
+                        throw new UATException(enErrorCodes.UAT_DATABASE_ERROR);
+                    }
                 }
                 if (dsList.Tables["PRINTER_GROUP"].Rows.Count != 0)
                 {
-                    uatDataBase.ExecuteNonQuery(dbConnection, "", "PRINTER_GROUP", ref dsList);
+                    iRetVal = uatDataBase.ExecuteNonQuery(dbConnection, "", "PRINTER_GROUP", ref dsList);
+                    if (iRetVal != 0)
+                    {
+                        throw new UATException(enErrorCodes.UAT_DATABASE_ERROR);
+                    }
                 }
 
                 uatDataSetGroup.Dispose();

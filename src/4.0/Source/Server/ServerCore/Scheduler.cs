@@ -356,7 +356,7 @@ namespace Obrefen.UAT.ServerCore
                     }
                     if (newReportSchedule.scheduleOption.quarterlyEnable)
                     {
-                        newReportSchedule.nextOccurance = GetNextMonthlyOccurance(newReportSchedule.scheduleOption.quarterDay, 1/*Months*/);
+                        newReportSchedule.nextOccurance = GetNextMonthlyOccurance(newReportSchedule.scheduleOption.quarterDay, 3/*Months*/);
                     }
                 }
                 scheduleData.ReportSchedules.Add(newReportSchedule);

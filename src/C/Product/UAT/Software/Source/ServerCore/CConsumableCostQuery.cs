@@ -771,6 +771,7 @@ namespace Obrefen.UAT.ServerCore
 			string strBool;
 			double fCapacity;
 			Obrefen.UAT.UATDataManager.CUATDataSet uatDataSet = null;
+			CultureInfo enUsCulture = new CultureInfo("en-US", false);
 
 			try
 			{					
@@ -817,7 +818,7 @@ namespace Obrefen.UAT.ServerCore
 
 						if(fCapacity != capacity.Capacity)
 						{
-							strSqlCommand = string.Format("UPDATE {0} SET {1} = {2} WHERE ({3} = '{4}' AND {5} = '{6}');", "CAPACITY_CONSTANT", "CC_CAPACITY", capacity.Capacity, "PRINTER_MODEL", EscapeSqlValue(capacity.PrinterModel),  "CC_CONSU_NAME", EscapeSqlValue(capacity.ConsumableName) );
+							strSqlCommand = string.Format("UPDATE {0} SET {1} = {2} WHERE ({3} = '{4}' AND {5} = '{6}');", "CAPACITY_CONSTANT", "CC_CAPACITY", capacity.Capacity.ToString(enUsCulture), "PRINTER_MODEL", EscapeSqlValue(capacity.PrinterModel),  "CC_CONSU_NAME", EscapeSqlValue(capacity.ConsumableName) );
 
 							nReturn = uatDatabase.ExecuteNonQuery(dbConnection, strSqlCommand, "CAPACITY_CONSTANT", ref dataSet);
 
@@ -827,7 +828,7 @@ namespace Obrefen.UAT.ServerCore
 					}
 					else
 					{
-						strSqlInsert = string.Format("INSERT INTO {0} ({1}, {2}, {3}, {4}) VALUES ('{5}', '{6}', {7}, {8});", "CAPACITY_CONSTANT", "PRINTER_MODEL", "CC_CONSU_NAME", "CT_CONSU_IS_MEDIA", "CC_CAPACITY", EscapeSqlValue(capacity.PrinterModel), EscapeSqlValue(capacity.ConsumableName), capacity.IsConsumableMedia ? "True" : "False", capacity.Capacity );
+						strSqlInsert = string.Format("INSERT INTO {0} ({1}, {2}, {3}, {4}) VALUES ('{5}', '{6}', {7}, {8});", "CAPACITY_CONSTANT", "PRINTER_MODEL", "CC_CONSU_NAME", "CT_CONSU_IS_MEDIA", "CC_CAPACITY", EscapeSqlValue(capacity.PrinterModel), EscapeSqlValue(capacity.ConsumableName), capacity.IsConsumableMedia ? "True" : "False", capacity.Capacity.ToString(enUsCulture) );
 
 						nReturn = uatDatabase.ExecuteNonQuery(dbConnection, strSqlInsert, "CAPACITY_CONSTANT", ref dataSet);
 
