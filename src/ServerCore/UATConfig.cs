@@ -425,6 +425,7 @@ namespace Obrefen.UAT.ServerCore
                     arraySize=newIndex;
                     if (null == configFile.appSettings.discoverySettings.supportedPrinterModels)
                     {
+                        Array.Resize(ref suppPrinterModels1, arraySize);
                         configFile.appSettings.discoverySettings.supportedPrinterModels=suppPrinterModels1;
                     }
                     else

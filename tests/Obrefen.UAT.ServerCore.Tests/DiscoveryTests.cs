@@ -41,6 +41,7 @@ namespace Obrefen.UAT.ServerCore.Tests
             settings.SetDiscoveryScope(new[] { "127.0.0.255" }, 1, true);
             using (TestPrinter supported = new TestPrinter("127.0.0.21", TestPrinter.SupportedSysObjectId, "Obrefen Phaser 8800DN;PS 3.0"))
             using (TestPrinter unknown = new TestPrinter("127.0.0.22", "1.3.6.1.4.1.253.8.62.1.25.1.1", "Obrefen Phaser 6180MFP;PS 3.0"))
+            using (TestPrinter unsupported = new TestPrinter("127.0.0.23", "1.3.6.1.4.1.253.8.62.1.5.1.1", "Obrefen LabelPrint 100;PS 3.0"))
             {
                 Assert.Equal(DISCOVERY_STATUS.NewModelsFound, Discover());
                 Assert.Contains(supported.MacAddress, Macs(TestPrinter.SupportedModel));

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 using Obrefen.UAT.BusinessObjects;
 using Xunit;
@@ -64,7 +65,7 @@ namespace Obrefen.UAT.ServerCore.Tests
             CPrinterGroupCollection found = new CPrinterGroupCollection
             {
                 new CPrinterGroup { GroupName = "Obrefen PhotoPrint 300", SysObjectID = "1.3.6.1.4.1.253.8.62.1.30.1.1" },
-                new CPrinterGroup { GroupName = "Obrefen LabelPrint 100", SysObjectID = "1.3.6.1.4.1.253.8.62.1.5.1.1" },
+                new CPrinterGroup { GroupName = "LabelPrint 100", SysObjectID = "1.3.6.1.4.1.253.8.62.1.5.1.1" },
                 new CPrinterGroup { GroupName = "Obrefen Other 1", SysObjectID = "1.3.6.1.4.1.253.8.62.1.31.1.1" }
             };
             using (FileStream file = File.Create(CUATDiscovery.NEW_PRINTER_MODELS_FILE))
@@ -72,15 +73,29 @@ namespace Obrefen.UAT.ServerCore.Tests
                 new XmlSerializer(typeof(CPrinterGroupCollection)).Serialize(file, found);
             }
 
-            Assert.Equal(0, settings.AddSupportedPrinterModels(new[] { "Obrefen PhotoPrint 300", "Obrefen LabelPrint 100" }, 2));
+            Assert.Equal(0, settings.AddSupportedPrinterModels(new[] { "Obrefen PhotoPrint 300", "LabelPrint 100" }, 2));
             string[] models; int size;
             settings.GetSupportedPrinterModels(out models, out size);
             Assert.Contains("Obrefen PhotoPrint 300", models);
-            Assert.DoesNotContain("Obrefen LabelPrint 100", models);
+            Assert.DoesNotContain("LabelPrint 100", models);
             Assert.DoesNotContain("Obrefen Other 1", models);
             string url;
             new CConsumableCostManager().GetConsumableCostURL("Obrefen PhotoPrint 300", out url);
             Assert.Equal("http://localhost/supplies/Obrefen/PhotoPrint", url);
+
+            // With no supported models yet, only the supported ones are stored.
+            string config = File.ReadAllText("UAT.config");
+            try
+            {
+                File.WriteAllText("UAT.config", Regex.Replace(config, "<supported_models>.*</supported_models>", "", RegexOptions.Singleline));
+                Assert.Equal(0, settings.AddSupportedPrinterModels(new[] { "Obrefen PhotoPrint 300", "LabelPrint 100" }, 2));
+                Assert.Equal(0, settings.GetSupportedPrinterModels(out models, out size));
+                Assert.Equal(new[] { "Obrefen PhotoPrint 300" }, models);
+            }
+            finally
+            {
+                File.WriteAllText("UAT.config", config);
+            }
         }
 
         [Fact]

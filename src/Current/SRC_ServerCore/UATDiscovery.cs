@@ -237,7 +237,7 @@ namespace Obrefen.UAT.ServerCore
 							prnModel.sysObjectID = unSupportedPrinterModel.sysObjectID;
 							prnModel.supportedModel = false;
 							prnModel.canDiscover = false;
-							ht.Add(unSupportedPrinterModel.sysObjectID, prnModel);
+							ht.Add(unSupportedPrinterModel.modelName, prnModel);
 						}
 
 						foreach (CUATConfigFile.AppSettings.DiscoverySettings.
@@ -651,7 +651,7 @@ namespace Obrefen.UAT.ServerCore
 							prnModel.sysObjectID = unSupportedPrinterModel.sysObjectID;
 							prnModel.supportedModel = false;
 							prnModel.canDiscover = false;
-							ht.Add(unSupportedPrinterModel.sysObjectID, prnModel);
+							ht.Add(unSupportedPrinterModel.modelName, prnModel);
 						}
 
 						foreach (CUATConfigFile.AppSettings.DiscoverySettings.

@@ -255,7 +255,7 @@ namespace Obrefen.UAT.ServerCore
 			{
 				//Do nothing. Propogate this value up.
 			}
-			return true;
+			return false;
 		}
 
 		//Discover local devices
@@ -360,7 +360,7 @@ namespace Obrefen.UAT.ServerCore
 
 				if(DoExecuteMultOID(
 					publicCommunityName,
-					publicCommunityName,
+					privateCommunityName,
 					IPAddress,
 					out multiSimpleObject
 					))
@@ -372,10 +372,10 @@ namespace Obrefen.UAT.ServerCore
 						pointerPosition = pointerPosition + Marshal.SizeOf(typeof(SimpleObject));
 						simpleObjects[i] = (SimpleObject)Marshal.PtrToStructure(nodeAddress,typeof(SimpleObject));
 					}
-					Marshal.FreeHGlobal( multiSimpleObject.m_SimpleObjectArr );
+					Marshal.FreeCoTaskMem( multiSimpleObject.m_SimpleObjectArr );
 					return true;
 				}
-				Marshal.FreeHGlobal( multiSimpleObject.m_SimpleObjectArr );
+				Marshal.FreeCoTaskMem( multiSimpleObject.m_SimpleObjectArr );
 			}
 			catch
 			{
