@@ -797,12 +797,12 @@ namespace Obrefen.UAT.ServerCore
             {
                 CUATConfig uatConfig = new CUATConfig();
                 string szReadCommunity = uatConfig.GetSNMPCommunityName();
-                StringBuilder szValue = new StringBuilder(productOID, 512);
+                StringBuilder szValue = new StringBuilder(productOID, DiscoveryHelper.OID_MAX);
                 DiscoveryHelper.SNMPDataType snmpDataType = new DiscoveryHelper.SNMPDataType();
                 
                 if (DiscoveryHelper.InteropDoGetOneOID(szReadCommunity, szReadCommunity, printerIP, ref szValue, out snmpDataType))
                 {
-                    if (snmpDataType.m_type != 4 || snmpDataType.m_length == 0)
+                    if (snmpDataType.m_type != DiscoveryHelper.SNMPDATATYPE_STRING || snmpDataType.m_length == 0)
                         return null;
 
                     string printerModel = "";

@@ -24,7 +24,6 @@ namespace Obrefen.UAT.ServerCore
 		public const int INTEROP_DISCOVERY_ALREADY_RUNNING = -11;
 		public const int SNMPDATATYPE_INTEGER = 2;
 		public const int SNMPDATATYPE_STRING = 4;	
-		public enum SNMPDataTypes { Integer = SNMPDATATYPE_INTEGER, OctetString = SNMPDATATYPE_STRING }
 
 		#region COM Interface
 

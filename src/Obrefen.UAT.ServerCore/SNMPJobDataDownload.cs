@@ -142,7 +142,7 @@ namespace Obrefen.UAT.ServerCore
 					string ipAddrToUse = "";
 					if (recordCountOID != null && recordCountOID != "")
 					{
-						StringBuilder recordCountObj = new StringBuilder(recordCountOID, 512);
+						StringBuilder recordCountObj = new StringBuilder(recordCountOID, DiscoveryHelper.OID_MAX);
 						DiscoveryHelper.SNMPDataType recordCountDataType = new DiscoveryHelper.SNMPDataType();
 						ipAddrToUse = CJobDataDownloadThread.GetIPAddressToUse(printer.IPAddress);
 						bool snmpResult = DiscoveryHelper.InteropDoGetOneOID(communityName, communityName, ipAddrToUse, ref recordCountObj, out recordCountDataType);
@@ -157,7 +157,7 @@ namespace Obrefen.UAT.ServerCore
 						}
 						if (snmpResult == true)
 						{
-							if (recordCountDataType.m_type == 2)
+							if (recordCountDataType.m_type == DiscoveryHelper.SNMPDATATYPE_INTEGER)
 							{
 								recordCount = (int)recordCountDataType.m_lData;
 							}
@@ -321,7 +321,7 @@ namespace Obrefen.UAT.ServerCore
                             case "JobIndex":
                             case "SheetsPrinted":
                             case "SidesPrinted":
-                                if (simpleObject.m_DataType.m_type == 2)
+                                if (simpleObject.m_DataType.m_type == DiscoveryHelper.SNMPDATATYPE_INTEGER)
                                 {
                                     int value = (int)simpleObject.m_DataType.m_lData;
                                     if (value < 0) { return false; }
@@ -338,7 +338,7 @@ namespace Obrefen.UAT.ServerCore
                             case "YellowSize":
                             case "BlackSize":
                             case "MaintenanceKitSize":
-                                if (simpleObject.m_DataType.m_type == 4)
+                                if (simpleObject.m_DataType.m_type == DiscoveryHelper.SNMPDATATYPE_STRING)
                                 {
                                     jobRecordPropertyInfo[i].SetValue(jobRecord, simpleObject.m_DataType.m_Data, null);
                                 }
@@ -346,7 +346,7 @@ namespace Obrefen.UAT.ServerCore
                             case "StartTime":
                             case "EndTime":
                             case "Duration":
-                                if (simpleObject.m_DataType.m_type == 2)
+                                if (simpleObject.m_DataType.m_type == DiscoveryHelper.SNMPDATATYPE_INTEGER)
                                 {
                                     int value = (int)simpleObject.m_DataType.m_lData;
                                     if (value < 0) { return false; }
@@ -363,7 +363,7 @@ namespace Obrefen.UAT.ServerCore
                                 }
                                 break;
                             case "PaperType":
-                                if (simpleObject.m_DataType.m_type == 2)
+                                if (simpleObject.m_DataType.m_type == DiscoveryHelper.SNMPDATATYPE_INTEGER)
                                 {
                                     int value = (int)simpleObject.m_DataType.m_lData;
                                     paperTypeData = (string)paperTypeMap[value];
@@ -375,13 +375,13 @@ namespace Obrefen.UAT.ServerCore
                                 jobRecordPropertyInfo[i].SetValue(jobRecord, paperTypeData, null);
                                 break;
                             case "CustomMediaType":
-                                if (simpleObject.m_DataType.m_type == 4)
+                                if (simpleObject.m_DataType.m_type == DiscoveryHelper.SNMPDATATYPE_STRING)
                                 {
                                     jobRecordPropertyInfo[i].SetValue(jobRecord, simpleObject.m_DataType.m_Data, null);
                                 }
                                 break;
                             case "PaperSize":
-                                if (simpleObject.m_DataType.m_type == 2)
+                                if (simpleObject.m_DataType.m_type == DiscoveryHelper.SNMPDATATYPE_INTEGER)
                                 {
                                     int value = (int)simpleObject.m_DataType.m_lData;                                    
                                     paperSizeData = (string)paperSizeMap[value];
@@ -405,7 +405,7 @@ namespace Obrefen.UAT.ServerCore
                             case "StdMagentaUsed":
                             case "StdYellowUsed":
                             case "StdBlackUsed":
-                                if (simpleObject.m_DataType.m_type == 2)
+                                if (simpleObject.m_DataType.m_type == DiscoveryHelper.SNMPDATATYPE_INTEGER)
                                 {
                                     int value = (int)simpleObject.m_DataType.m_lData;
                                     if (value < 0)
@@ -420,7 +420,7 @@ namespace Obrefen.UAT.ServerCore
                                 break;
                             case "StdMaintenanceKitUsed":
                             case "ExtMaintenanceKitUsed":
-                                if (simpleObject.m_DataType.m_type == 2)
+                                if (simpleObject.m_DataType.m_type == DiscoveryHelper.SNMPDATATYPE_INTEGER)
                                 {
                                     int value = (int)simpleObject.m_DataType.m_lData;
                                     if (value < 0)

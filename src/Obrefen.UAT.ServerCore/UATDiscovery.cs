@@ -205,7 +205,7 @@ namespace Obrefen.UAT.ServerCore
 					if (printerGroupCollection.Count == 0)
 					{
 						XP_SERVICE_PACK	servicePack= 	CSNMPSearch.GetServicePack();
-						if(servicePack ==  XP_SERVICE_PACK.PreAlpha || servicePack == XP_SERVICE_PACK.ServicePack1)
+						if(servicePack ==  XP_SERVICE_PACK.Nothing || servicePack == XP_SERVICE_PACK.ServicePack1)
 						{
 							if(CSNMPSearch.IsICFEnabled() == 1)
 							{
@@ -618,7 +618,7 @@ namespace Obrefen.UAT.ServerCore
 					if (printerGroupCollection.Count == 0)
 					{
 						XP_SERVICE_PACK	servicePack= 	CSNMPSearch.GetServicePack();
-						if(servicePack ==  XP_SERVICE_PACK.PreAlpha || servicePack == XP_SERVICE_PACK.ServicePack1)
+						if(servicePack ==  XP_SERVICE_PACK.Nothing || servicePack == XP_SERVICE_PACK.ServicePack1)
 						{
 							if(CSNMPSearch.IsICFEnabled() == 1)
 							{

@@ -45,7 +45,7 @@ namespace Obrefen.UAT.ServerCore
 					string communityString = config.GetSNMPCommunityName();
 
 					// Query whether printer has download enabled
-					System.Text.StringBuilder vout = new System.Text.StringBuilder(cOIDHrDownloadEnabled,512);
+					System.Text.StringBuilder vout = new System.Text.StringBuilder(cOIDHrDownloadEnabled, DiscoveryHelper.OID_MAX);
 					DiscoveryHelper.SNMPDataType result = new DiscoveryHelper.SNMPDataType();
 					string strIPAddress = GetIPAddressToUse(printer.IPAddress);
 					bool retval = DiscoveryHelper.InteropDoGetOneOID((string)communityString, (string)communityString, strIPAddress, ref vout, out result);
@@ -58,7 +58,7 @@ namespace Obrefen.UAT.ServerCore
 					}
 					if(retval)
 					{
-						if(result.m_type == (uint)DiscoveryHelper.SNMPDataTypes.Integer)
+						if(result.m_type == DiscoveryHelper.SNMPDATATYPE_INTEGER)
 						{						
 							if(result.m_lData != 3)
 							{
@@ -178,7 +178,7 @@ namespace Obrefen.UAT.ServerCore
 			int day = 0, month =0; UInt32 year = 0;
 			try
 			{
-				System.Text.StringBuilder vout = new System.Text.StringBuilder(cOIDHrSystemDate,512);
+				System.Text.StringBuilder vout = new System.Text.StringBuilder(cOIDHrSystemDate, DiscoveryHelper.OID_MAX);
 				DiscoveryHelper.SNMPDataType result = new DiscoveryHelper.SNMPDataType();
 					
                 string strIPAddress = GetIPAddressToUse(printerIP);
@@ -192,7 +192,7 @@ namespace Obrefen.UAT.ServerCore
 				}
 				if(retval)
 				{
-					if(result.m_type == (uint)DiscoveryHelper.SNMPDataTypes.OctetString)
+					if(result.m_type == DiscoveryHelper.SNMPDATATYPE_STRING)
 					{
 						if(result.m_Data != null)
 						{

@@ -4,7 +4,6 @@ namespace Obrefen.UAT.ServerCore
     public enum XP_SERVICE_PACK
     {
         Nothing,
-        PreAlpha = Nothing,
         ServicePack1,
         ServicePack2,
         ServicePackAbove2,
