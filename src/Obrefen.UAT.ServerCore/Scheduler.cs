@@ -575,19 +575,19 @@ namespace Obrefen.UAT.ServerCore
             uint nowDays = 0;
 
             if (weekly.Sun)
-                scheduleDays = 0x01;
+                scheduleDays = (uint)DayOfWeekBits.SundayBit;
             if (weekly.Mon)
-                scheduleDays |= 0x02;
+                scheduleDays |= (uint)DayOfWeekBits.MondayBit;
             if (weekly.Tue)
-                scheduleDays |= 0x04;
+                scheduleDays |= (uint)DayOfWeekBits.TuesdayBit;
             if (weekly.Wed)
-                scheduleDays |= 0x08;
+                scheduleDays |= (uint)DayOfWeekBits.WednesdayBit;
             if (weekly.Thu)
-                scheduleDays |= 0x10;
+                scheduleDays |= (uint)DayOfWeekBits.ThursdayBit;
             if (weekly.Fri)
-                scheduleDays |= 0x20;
+                scheduleDays |= (uint)DayOfWeekBits.FridayBit;
             if (weekly.Sat)
-                scheduleDays |= 0x40;
+                scheduleDays |= (uint)DayOfWeekBits.SaturdayBit;
             DateTime returnVal;
 
             uint iter;
@@ -596,37 +596,37 @@ namespace Obrefen.UAT.ServerCore
             {
                 case DayOfWeek.Sunday:
                     {
-                        nowDays = 0x01;
+                        nowDays = (uint)DayOfWeekBits.SundayBit;
                     }
                     break;
                 case DayOfWeek.Monday:
                     {
-                        nowDays = 0x02;
+                        nowDays = (uint)DayOfWeekBits.MondayBit;
                     }
                     break;
                 case DayOfWeek.Tuesday:
                     {
-                        nowDays = 0x04;
+                        nowDays = (uint)DayOfWeekBits.TuesdayBit;
                     }
                     break;
                 case DayOfWeek.Wednesday:
                     {
-                        nowDays = 0x08;
+                        nowDays = (uint)DayOfWeekBits.WednesdayBit;
                     }
                     break;
                 case DayOfWeek.Thursday:
                     {
-                        nowDays = 0x10;
+                        nowDays = (uint)DayOfWeekBits.ThursdayBit;
                     }
                     break;
                 case DayOfWeek.Friday:
                     {
-                        nowDays = 0x20;
+                        nowDays = (uint)DayOfWeekBits.FridayBit;
                     }
                     break;
                 case DayOfWeek.Saturday:
                     {
-                        nowDays = 0x40;
+                        nowDays = (uint)DayOfWeekBits.SaturdayBit;
                     }
                     break;
             }
@@ -640,9 +640,9 @@ namespace Obrefen.UAT.ServerCore
             }
             else
             {
-                if ((nowDays & 0x40) != 0)
+                if ((nowDays & (uint)DayOfWeekBits.SaturdayBit) != 0)
                 {
-                    iter = 0x01;
+                    iter = (uint)DayOfWeekBits.SundayBit;
                 }
                 else
                 {
@@ -658,9 +658,9 @@ namespace Obrefen.UAT.ServerCore
                     }
                     else
                     {
-                        if ((iter & 0x40) != 0)
+                        if ((iter & (uint)DayOfWeekBits.SaturdayBit) != 0)
                         {
-                            iter = 0x01;
+                            iter = (uint)DayOfWeekBits.SundayBit;
                         }
                         else
                         {
