@@ -238,7 +238,7 @@ namespace Obrefen.UAT.ServerCore
                                                     info.SetValue(datCsvRecord, Convert.ToInt64(filedata[j], enCulture), null);
                                                     break;
                                                 case "System.String":
-                                                    info.SetValue(datCsvRecord, (string)filedata[j], null);
+                                                    info.SetValue(datCsvRecord, filedata[j], null);
                                                     break;
                                                 case "System.Double":
                                                     info.SetValue(datCsvRecord, Convert.ToDouble(filedata[j].TrimEnd(pchar), enCulture), null);

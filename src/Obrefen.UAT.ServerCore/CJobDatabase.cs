@@ -418,7 +418,7 @@ namespace Obrefen.UAT.ServerCore
                     CSVFilePath = Path.Combine(CSVFilePath, IPAddress + ".dat");                                   
                     string contents = "";                   
                     //Append headers if file does not exist.
-                    if(!File.Exists(@CSVFilePath))
+                    if(!File.Exists(CSVFilePath))
                     {   
                         //Writing headers
                         Type type = typeof(CUsageRecord);
@@ -431,7 +431,7 @@ namespace Obrefen.UAT.ServerCore
                         }                        
                         contents = contents.Remove(contents.LastIndexOf('\t'),1);              
                     }
-                    streamWriter = new StreamWriter(@CSVFilePath, true);
+                    streamWriter = new StreamWriter(CSVFilePath, true);
                     contents = contents + '\n';
                     string contentsToBeWritten;
                     streamWriter.Write(contents);
@@ -1022,7 +1022,7 @@ namespace Obrefen.UAT.ServerCore
                                 consumableCapacity.Capacity != 0 && consumableCost.Quantity != 0 && consumableCost.Cost != 0)
 
                             {
-                                staplerJobCost += (double)(jobRecord.SidesPrinted / consumableCapacity.Capacity) * (consumableCost.Cost / consumableCost.Quantity);
+                                staplerJobCost += (jobRecord.SidesPrinted / consumableCapacity.Capacity) * (consumableCost.Cost / consumableCost.Quantity);
                                                             
                             }
                         }
@@ -1241,7 +1241,7 @@ namespace Obrefen.UAT.ServerCore
                                 if (string.Compare(consumableCapacity.ConsumableName, consumableCost.ConsumableName, true) == 0 &&
                                     consumableCapacity.Capacity != 0 && consumableCost.Quantity != 0 && consumableCost.Cost != 0)
                                 {
-                                    staplerJobCost += (double)(usageRecord.JAT_SIDES_PRINTED / consumableCapacity.Capacity) * (consumableCost.Cost / consumableCost.Quantity);
+                                    staplerJobCost += (usageRecord.JAT_SIDES_PRINTED / consumableCapacity.Capacity) * (consumableCost.Cost / consumableCost.Quantity);
 
                                 }
                             }

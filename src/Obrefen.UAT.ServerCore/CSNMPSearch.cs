@@ -874,7 +874,7 @@ namespace Obrefen.UAT.ServerCore
         {
             OSVERSIONINFO osInfo = new OSVERSIONINFO();
             osInfo.dwOSVersionInfoSize = Marshal.SizeOf(typeof(OSVERSIONINFO));
-            short o = GetVersionEx(ref osInfo);
+            GetVersionEx(ref osInfo);
 
             if (((osInfo.dwMajorVersion == 5) && (osInfo.dwMinorVersion == 1)))
             {

@@ -305,7 +305,6 @@ namespace Obrefen.UAT.ServerCore
 				printers = new Printer[noOfPrinters];
 
 				IntPtr node;
-				Printer tempPrinter;
 				
                 for (int i = 0; i < noOfPrinters; i++)
 				{
@@ -313,9 +312,7 @@ namespace Obrefen.UAT.ServerCore
 
 					size = size + Marshal.SizeOf(typeof(Printer));
 
-					tempPrinter= (Printer)Marshal.PtrToStructure(node, typeof(Printer));
-
-					printers[i] = tempPrinter;
+					printers[i] = (Printer)Marshal.PtrToStructure(node, typeof(Printer));
 				}
 
 				Marshal.FreeHGlobal(printersPointer);
@@ -352,7 +349,7 @@ namespace Obrefen.UAT.ServerCore
 				int i;
 				for( i = 0 ; i < numElements ; i++ )
 				{
-					nodeAddress = new IntPtr( ((IntPtr)multiSimpleObject.m_SimpleObjectArr).ToInt64() + pointerPosition );
+					nodeAddress = new IntPtr( multiSimpleObject.m_SimpleObjectArr.ToInt64() + pointerPosition );
 					pointerPosition = pointerPosition + Marshal.SizeOf(typeof(SimpleObject));					
 					Marshal.StructureToPtr(simpleObjects[i],nodeAddress,true);					
 				}
@@ -367,7 +364,7 @@ namespace Obrefen.UAT.ServerCore
 					pointerPosition = 0;
 					for( i = 0 ; i < numElements ; i++ )
 					{
-						nodeAddress = new IntPtr( ((IntPtr)multiSimpleObject.m_SimpleObjectArr).ToInt64() + pointerPosition );
+						nodeAddress = new IntPtr( multiSimpleObject.m_SimpleObjectArr.ToInt64() + pointerPosition );
 						pointerPosition = pointerPosition + Marshal.SizeOf(typeof(SimpleObject));
 						simpleObjects[i] = (SimpleObject)Marshal.PtrToStructure(nodeAddress,typeof(SimpleObject));
 					}
@@ -399,8 +396,6 @@ namespace Obrefen.UAT.ServerCore
 
 				IntPtr printerPointer = Marshal.AllocHGlobal( Marshal.SizeOf(typeof(Printer)));
 
-				IntPtr node;
-
 				if(DoAddPrinterByIP(
 					publicCommunityName,
 					privateCommunityName,
@@ -408,8 +403,7 @@ namespace Obrefen.UAT.ServerCore
 					printerPointer
 					))
 				{
-					node = new IntPtr(printerPointer.ToInt64());
-					printer = (Printer)Marshal.PtrToStructure(node,typeof(Printer));
+					printer = (Printer)Marshal.PtrToStructure(printerPointer,typeof(Printer));
 					Marshal.FreeHGlobal(printerPointer);
 					return true;
 				}
@@ -475,7 +469,6 @@ namespace Obrefen.UAT.ServerCore
 				printerList = new Printer_Struct[noOfPrinters];
 
 				IntPtr node;
-				Printer_Struct tmpPntr_Struct;
 
 				for (int i = 0; i < noOfPrinters; i++)
 				{
@@ -483,9 +476,7 @@ namespace Obrefen.UAT.ServerCore
 
 					size = size + Marshal.SizeOf(typeof(Printer_Struct));
 
-					tmpPntr_Struct = (Printer_Struct)Marshal.PtrToStructure(node, typeof(Printer_Struct));
-
-					printerList[i] = tmpPntr_Struct;
+					printerList[i] = (Printer_Struct)Marshal.PtrToStructure(node, typeof(Printer_Struct));
 				}
 
 				Marshal.FreeHGlobal(printersPointer);

@@ -246,7 +246,7 @@ namespace Obrefen.UAT.ServerCore
 						}
 						catch (Exception ex)
 						{
-							EventLog.WriteEntry("UAT", ex.Message.ToString());
+							EventLog.WriteEntry("UAT", ex.Message);
 							doneGetData = true;
 							continue;
 						}

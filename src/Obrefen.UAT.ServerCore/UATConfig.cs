@@ -26,8 +26,7 @@ namespace Obrefen.UAT.ServerCore
 
         public string GetDBConnectionString()
         {
-            CUATConfigFile configFile=new CUATConfigFile();
-            configFile=DeSerializeConfigFile();
+            CUATConfigFile configFile=DeSerializeConfigFile();
             if ((null == configFile.appSettings.dbConnection) || ("" == configFile.appSettings.dbConnection))
             {
                 UATException exception=new UATException(enErrorCodes.FILE_IO_ERROR, "");
@@ -38,8 +37,7 @@ namespace Obrefen.UAT.ServerCore
 
         public string GetDiscoveryType()
         {
-            CUATConfigFile configFile=new CUATConfigFile();
-            configFile=DeSerializeConfigFile();
+            CUATConfigFile configFile=DeSerializeConfigFile();
             return configFile.appSettings.discoveryType.discType;
         }
 
@@ -47,8 +45,7 @@ namespace Obrefen.UAT.ServerCore
         {
             if (null != discoveryType)
             {
-                CUATConfigFile configFile=new CUATConfigFile();
-                configFile=DeSerializeConfigFile();
+                CUATConfigFile configFile=DeSerializeConfigFile();
                 configFile.appSettings.discoveryType.discType=discoveryType;
                 SerializeConfigFile(configFile);
             }
@@ -56,8 +53,7 @@ namespace Obrefen.UAT.ServerCore
 
         public string GetSNMPCommunityName()
         {
-            CUATConfigFile configFile=new CUATConfigFile();
-            configFile=DeSerializeConfigFile();
+            CUATConfigFile configFile=DeSerializeConfigFile();
             return configFile.appSettings.snmpSettings.communityName;
         }
 
@@ -65,8 +61,7 @@ namespace Obrefen.UAT.ServerCore
         {
             if (null != communityName)
             {
-                CUATConfigFile configFile=new CUATConfigFile();
-                configFile=DeSerializeConfigFile();
+                CUATConfigFile configFile=DeSerializeConfigFile();
                 configFile.appSettings.snmpSettings.communityName=communityName;
                 SerializeConfigFile(configFile);
             }
@@ -79,7 +74,6 @@ namespace Obrefen.UAT.ServerCore
             DirectoryInfo csvFileDir;
             try
             {
-                configFile=new CUATConfigFile();
                 configFile=DeSerializeConfigFile();
                 //if null, it means that the csv file path is default, the folder is established
                 if ((null == configFile.appSettings.csvpathSettings.csvFilePath)||(configFile.appSettings.csvpathSettings.csvFilePath.Trim()==string.Empty)||(configFile.appSettings.csvpathSettings.csvFilePath.Trim().ToLower()=="default"))
@@ -116,8 +110,7 @@ namespace Obrefen.UAT.ServerCore
             if (null != csvFilePath)
             {
 
-                CUATConfigFile configFile=new CUATConfigFile();
-                configFile=DeSerializeConfigFile();
+                CUATConfigFile configFile=DeSerializeConfigFile();
                 configFile.appSettings.csvpathSettings.csvFilePath=csvFilePath;
                 SerializeConfigFile(configFile);
             }
@@ -128,8 +121,7 @@ namespace Obrefen.UAT.ServerCore
         {
             try
             {
-                CUATConfigFile configFile=new CUATConfigFile();
-                configFile=DeSerializeConfigFile();
+                CUATConfigFile configFile=DeSerializeConfigFile();
                 return Convert.ToBoolean(configFile.appSettings.csvEnabled.csvenabled);
             }
             catch
@@ -143,16 +135,14 @@ namespace Obrefen.UAT.ServerCore
         public void SetIsCSVEnabled(bool bCSVEnabled)
         {
 
-            CUATConfigFile configFile=new CUATConfigFile();
-            configFile=DeSerializeConfigFile();
+            CUATConfigFile configFile=DeSerializeConfigFile();
             configFile.appSettings.csvEnabled.csvenabled=bCSVEnabled.ToString();
             SerializeConfigFile(configFile);
         }
 
         public CUATConfigFile.AppSettings.CJobAccountingSettings GetJobAccountingSettings()
         {
-            CUATConfigFile configFile=new CUATConfigFile();
-            configFile=DeSerializeConfigFile();
+            CUATConfigFile configFile=DeSerializeConfigFile();
             return configFile.appSettings.jaSettings;
         }
 

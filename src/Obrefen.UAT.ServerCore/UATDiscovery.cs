@@ -56,12 +56,11 @@ namespace Obrefen.UAT.ServerCore
 					ipAddrRows[i] = (MIB_IPADDRROW) Marshal.PtrToStructure
 						((IntPtr) offSet, typeof(MIB_IPADDRROW));
 					offSet += Marshal.SizeOf(typeof(MIB_IPADDRROW));
-					IPAddress ipAddress = new IPAddress((long) ipAddrRows[i].dwAddr);
+					IPAddress ipAddress = new IPAddress(ipAddrRows[i].dwAddr);
 					//Exclude loop back address 127.0.0.x 
 					if (!IPAddress.IsLoopback(ipAddress))
 					{
-						IPAddress subnetMask = new IPAddress((long)
-							ipAddrRows[i].dwMask);
+						IPAddress subnetMask = new IPAddress(ipAddrRows[i].dwMask);
 						return subnetMask.ToString();
 					}
 				}
@@ -133,8 +132,7 @@ namespace Obrefen.UAT.ServerCore
 					}
 				}
 
-				IPAddress badr = IPAddress.Parse(bcastIp);
-				broadCastAddr = badr.ToString();
+				broadCastAddr = IPAddress.Parse(bcastIp).ToString();
 			}
 			catch(Exception exc)
 			{

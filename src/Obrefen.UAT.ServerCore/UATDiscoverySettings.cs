@@ -363,7 +363,7 @@ namespace Obrefen.UAT.ServerCore
 			try
 			{
 				string[] splitIP = ipAddress.Split('.');
-				bcastAddress = @splitIP[0]+"."+splitIP[1]+"."+splitIP[2]+".255";
+				bcastAddress = splitIP[0]+"."+splitIP[1]+"."+splitIP[2]+".255";
 			}
 			catch(Exception)
 			{

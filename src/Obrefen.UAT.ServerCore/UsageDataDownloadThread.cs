@@ -48,13 +48,13 @@ namespace Obrefen.UAT.ServerCore
 					System.Text.StringBuilder vout = new System.Text.StringBuilder(cOIDHrDownloadEnabled, DiscoveryHelper.OID_MAX);
 					DiscoveryHelper.SNMPDataType result = new DiscoveryHelper.SNMPDataType();
 					string strIPAddress = GetIPAddressToUse(printer.IPAddress);
-					bool retval = DiscoveryHelper.InteropDoGetOneOID((string)communityString, (string)communityString, strIPAddress, ref vout, out result);
+					bool retval = DiscoveryHelper.InteropDoGetOneOID(communityString, communityString, strIPAddress, ref vout, out result);
 					if(!retval && (strIPAddress.IndexOf(':') != -1) && (strIPAddress.LastIndexOf('%') == -1))
 					{
 						string strZoneID = "";
 						if(DiscoveryHelper.GetIPv6ZoneID(out strZoneID))
 							strIPAddress = strIPAddress + strZoneID;
-						retval = DiscoveryHelper.InteropDoGetOneOID((string)communityString, (string)communityString, strIPAddress, ref vout, out result);
+						retval = DiscoveryHelper.InteropDoGetOneOID(communityString, communityString, strIPAddress, ref vout, out result);
 					}
 					if(retval)
 					{
@@ -182,13 +182,13 @@ namespace Obrefen.UAT.ServerCore
 				DiscoveryHelper.SNMPDataType result = new DiscoveryHelper.SNMPDataType();
 					
                 string strIPAddress = GetIPAddressToUse(printerIP);
-				bool retval = DiscoveryHelper.InteropDoGetOneOID((string)communityString, (string)communityString, strIPAddress, ref vout, out result);
+				bool retval = DiscoveryHelper.InteropDoGetOneOID(communityString, communityString, strIPAddress, ref vout, out result);
 				if(!retval && (strIPAddress.IndexOf(':') != -1) && (strIPAddress.LastIndexOf('%') == -1))
 				{
 					string strZoneID = "";
 					if(DiscoveryHelper.GetIPv6ZoneID(out strZoneID))
 						strIPAddress = strIPAddress + strZoneID;
-					retval = DiscoveryHelper.InteropDoGetOneOID((string)communityString, (string)communityString, strIPAddress, ref vout, out result);
+					retval = DiscoveryHelper.InteropDoGetOneOID(communityString, communityString, strIPAddress, ref vout, out result);
 				}
 				if(retval)
 				{
@@ -196,12 +196,11 @@ namespace Obrefen.UAT.ServerCore
 					{
 						if(result.m_Data != null)
 						{
-							Data = new char[result.m_length];		
 							Data = result.m_Data.ToCharArray();						
 						
-							year = (UInt32)Data[0];
+							year = Data[0];
 							year = year << 8;
-							year += (UInt32)Data[1];
+							year += Data[1];
 							month = Data[2];
 							day = Data[3];						
 							dt = new DateTime((int)year,month,day);

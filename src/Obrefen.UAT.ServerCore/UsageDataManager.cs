@@ -451,7 +451,6 @@ namespace Obrefen.UAT.ServerCore
 			try
 			{
 				CJobDatabase usageDb = new CJobDatabase();
-				XmlSerializer serLayout = new XmlSerializer(typeof(Obrefen.UAT.BusinessObjects.CUILayoutCollection)); 
 				CPrinterCollection printer = null;
 				XmlSerializer serPrinter = new XmlSerializer(typeof(CPrinterCollection));
 				TextReader tr1 = new StringReader(strprinterCollection);
