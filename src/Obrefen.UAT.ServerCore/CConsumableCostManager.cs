@@ -221,9 +221,9 @@ namespace Obrefen.UAT.ServerCore
 			}
 			catch(Exception e)
 			{
-				UATException wbpException;
-				wbpException = new UATException(enErrorCodes.SERIALIZATION_FAILED, e.Message);
-				throw wbpException;
+				UATException uatException;
+				uatException = new UATException(enErrorCodes.SERIALIZATION_FAILED, e.Message);
+				throw uatException;
 				
 			}
 		}

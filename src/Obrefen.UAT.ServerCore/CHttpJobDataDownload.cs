@@ -155,25 +155,25 @@ namespace Obrefen.UAT.ServerCore
                     return datCsvFileRecords;
                 }
 
-                char[] tchar = { '\n' };
-                char[] pchar = { '%' };
-                char[] cchar = { separator };
+                char[] lineSeparator = { '\n' };
+                char[] percentSign = { '%' };
+                char[] fieldSeparator = { separator };
 
                 StringCollection columns = new StringCollection(); 
-                Hashtable printers       = new Hashtable();
+                Hashtable columnProperties = new Hashtable();
 
                 CUATConfigFile.AppSettings.CJobAccountingSettings jobAccountSettings = cfgFileHelper.GetJobAccountingSettings();
                 Type thisType =  typeof(CDownloadedJobRecord);
                 PropertyInfo[] properties = thisType.GetProperties(BindingFlags.Instance | 
                                                                    BindingFlags.Public);
 
-                string[] datCsvRecords = entireData.Split(tchar);
+                string[] datCsvRecords = entireData.Split(lineSeparator);
                 if (datCsvRecords.Length <= 0)
                 {
                     return datCsvFileRecords;
                 }
 
-                string[] headers = datCsvRecords[0].Split(cchar);
+                string[] headers = datCsvRecords[0].Split(fieldSeparator);
                 foreach (string header in headers)
                 {
                     columns.Add(header.Trim().ToUpper());
@@ -185,12 +185,12 @@ namespace Obrefen.UAT.ServerCore
                     {
                         if (columns.Contains(datFileField.ToUpper()))
                         {
-                           printers.Add(columns.IndexOf(datFileField.ToUpper()),jobAccountingField.propertyName);
+                           columnProperties.Add(columns.IndexOf(datFileField.ToUpper()),jobAccountingField.propertyName);
                         }
                     }
                 }
 
-                if (printers.Count == 0)
+                if (columnProperties.Count == 0)
                 {
                     return datCsvFileRecords;
                 }
@@ -206,7 +206,7 @@ namespace Obrefen.UAT.ServerCore
                     string row = datCsvRecords[i];
                     if (row != "")
                     {
-                        string[] filedata = row.Split(cchar);
+                        string[] filedata = row.Split(fieldSeparator);
                         CDownloadedJobRecord datCsvRecord = new CDownloadedJobRecord();
                         bool parsedDataNotForBlank = true;
 
@@ -217,9 +217,9 @@ namespace Obrefen.UAT.ServerCore
                             filedata[j] = filedata[j].Trim();
                             string columnName = null;
 
-                            if (printers.ContainsKey(j))
+                            if (columnProperties.ContainsKey(j))
                             {
-                                columnName = printers[j].ToString();
+                                columnName = columnProperties[j].ToString();
                             }
 
                             if (columnName != null && columnName != "")
@@ -241,7 +241,7 @@ namespace Obrefen.UAT.ServerCore
                                                     info.SetValue(datCsvRecord, filedata[j], null);
                                                     break;
                                                 case "System.Double":
-                                                    info.SetValue(datCsvRecord, Convert.ToDouble(filedata[j].TrimEnd(pchar), enCulture), null);
+                                                    info.SetValue(datCsvRecord, Convert.ToDouble(filedata[j].TrimEnd(percentSign), enCulture), null);
                                                     break;
                                                 case "System.DateTime":
                                                     info.SetValue(datCsvRecord, Convert.ToDateTime(filedata[j], enCulture), null);

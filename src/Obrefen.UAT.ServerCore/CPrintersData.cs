@@ -828,8 +828,8 @@ namespace Obrefen.UAT.ServerCore
             string strSrcID;
             string strTmp;
             string strDstID;
-            string tmp1;
-            string tmp2;
+            string srcIsModelGroup;
+            string dstIsModelGroup;
             bool printerIsAutoDiscovery = false,
                 printerIsInDestinationGroup = false,
                 printerAutoDiscGroupExistsInDstGroup = false;
@@ -901,23 +901,23 @@ namespace Obrefen.UAT.ServerCore
                 {
                     throw new UATException(enErrorCodes.UAT_CANNOT_MOVE_PRINTER);
                 }
-                tmp1 = "";
+                srcIsModelGroup = "";
                 foreach (System.Data.DataRow dr in dsList.Tables["PRINTER_GROUP"].Rows)
                 {
                     if (dr["GROUP_ID"].ToString() == strSrcID &&
                         String.Compare(dr["MAC_ADDRESS"].ToString(), printerMacAddress) == 0)
                     {
-                        tmp1 = dr["IS_MODEL_GROUP"].ToString();
+                        srcIsModelGroup = dr["IS_MODEL_GROUP"].ToString();
                         break;
                     }
                 }
-                if (tmp1 == "")
+                if (srcIsModelGroup == "")
                 {
                     throw new UATException(enErrorCodes.UAT_CANNOT_MOVE_PRINTER);
                 }
                 else
                 {
-                    if (String.Compare(tmp1, "TRUE", true) == 0)
+                    if (String.Compare(srcIsModelGroup, "TRUE", true) == 0)
                     {
                         printerIsAutoDiscovery = true;
                     }
@@ -975,7 +975,7 @@ namespace Obrefen.UAT.ServerCore
                 printerIsInDestinationGroup = false; //do we need to create a new entry in the Printer_Group table
                 if (dsList.Tables["PRINTER_GROUP"].Rows.Count != 0)
                 {
-                    tmp2 = "TRUE";
+                    dstIsModelGroup = "TRUE";
                     printerAutoDiscGroupExistsInDstGroup = false;
                     foreach (System.Data.DataRow dr in dsList.Tables["PRINTER_GROUP"].Rows)
                     {
@@ -986,9 +986,9 @@ namespace Obrefen.UAT.ServerCore
                                 printerIsInDestinationGroup = true;
                             }
                             
-                            tmp2 = dr["IS_MODEL_GROUP"].ToString();
+                            dstIsModelGroup = dr["IS_MODEL_GROUP"].ToString();
                             
-                            if (String.Compare(tmp2, "TRUE", true) == 0)
+                            if (String.Compare(dstIsModelGroup, "TRUE", true) == 0)
                             {
                                 printerAutoDiscGroupExistsInDstGroup = true;
                                 break;

@@ -99,26 +99,26 @@ namespace Obrefen.UAT.ServerCore
 				//   the complement of the subnet mask with the host address.
 
 				// First, get the byte values of the respective addresses: 
-				byte[] raa = address.GetAddressBytes();
-				byte[] rma = mask.GetAddressBytes();
+				byte[] addressBytes = address.GetAddressBytes();
+				byte[] maskBytes = mask.GetAddressBytes();
 
 				// Make a storage space for the results
-				byte[] raba = new byte[raa.Length];
+				byte[] broadcastBytes = new byte[addressBytes.Length];
 
-				// Do the bit-wise math, loop through raa and rma  
+				// Do the bit-wise math, loop through addressBytes and maskBytes  
 				//   and XOR each mask byte with 255, 
 				// then OR this result with the address bytes 
-				//   into the raba byte array
-				for (int i = 0; i < raa.Length; i++)
+				//   into the broadcastBytes byte array
+				for (int i = 0; i < addressBytes.Length; i++)
 				{
-					raba[i] = (byte)(raa[i] | (rma[i] ^ 255));
+					broadcastBytes[i] = (byte)(addressBytes[i] | (maskBytes[i] ^ 255));
 				}
 
 				// Create a string variable to store the broadcast address.
 				string bcastIp = "";
 
-				// Loop through the results in raba and append the result to the string
-				foreach (byte result in raba )
+				// Loop through the results in broadcastBytes and append the result to the string
+				foreach (byte result in broadcastBytes )
 				{
 					if( bcastIp == "" )
 					{
