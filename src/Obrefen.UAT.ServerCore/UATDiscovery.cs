@@ -550,7 +550,6 @@ namespace Obrefen.UAT.ServerCore
 
 		//======================================
 		//Implementation of discovery by printer IP
-		//added to version 2.0
 		//======================================
 		public int AddPrinterByIP(string[] printerIPs,string groupName)
 		{
@@ -604,7 +603,6 @@ namespace Obrefen.UAT.ServerCore
 						}
 						if(model != null && model != "")
 						{
-							// EIP-- ehancement
 							networkSearch.AddSweepPrinterToCollection(printerCollection[printerIndex],
 								model,ref printerGroupCollection);
 						}

@@ -19,9 +19,6 @@ namespace Obrefen.UAT.ServerCore
 	public class CUATDiscoverySettings : IUATDiscoverySettings
 	{
 
-		//===============================
-		// DNA 1.3 start 
-		//===============================
 		public string DISCOVERY_BROADCAST= "broadcast";
 		public string DISCOVERY_SWEEP= "sweep";
 
@@ -76,9 +73,6 @@ namespace Obrefen.UAT.ServerCore
 			return 0;
 		}
 
-		//===============================
-		// DNA 1.3 end 
-		//===============================
 
 		//===================================================
 		/// <summary>
@@ -185,9 +179,6 @@ namespace Obrefen.UAT.ServerCore
 			return 0;
 		}
 
-		//===============================
-		// DNA 1.3 start 
-		//===============================
 		//===================================================
 		/// <summary>
 		///This method is used to add the supported printer 
@@ -236,9 +227,6 @@ namespace Obrefen.UAT.ServerCore
 			}
 			return 0;
 		}
-		//===============================
-		// DNA 1.3 end 
-		//===============================
 
 		//===================================================
 		/// <summary>
