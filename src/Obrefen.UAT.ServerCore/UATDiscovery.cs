@@ -346,7 +346,7 @@ namespace Obrefen.UAT.ServerCore
 			{
 				throw e;
 			}
-			return 0;
+			return (int)enErrorCodes.UAT_SUCCESS;
 		}
 
 		//===================================================
@@ -361,7 +361,7 @@ namespace Obrefen.UAT.ServerCore
 			CThreadManager threadManager = CThreadManager.GetInstance();
 			discoveryStatus = (int) threadManager.GetDiscoveryStatus();
 
-			return 0;
+			return (int)enErrorCodes.UAT_SUCCESS;
 		}
 
 		//===================================================
@@ -401,7 +401,7 @@ namespace Obrefen.UAT.ServerCore
 				throw e;
 			}
 
-			return 0;
+			return (int)enErrorCodes.UAT_SUCCESS;
 		}
 
 		//===================================================
@@ -471,7 +471,7 @@ namespace Obrefen.UAT.ServerCore
 				throw e;
 			}
 
-			return 0;
+			return (int)enErrorCodes.UAT_SUCCESS;
 		}
 
 		public DISCOVERY_STATUS DiscoveryStatus

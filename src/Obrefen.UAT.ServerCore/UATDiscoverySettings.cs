@@ -70,7 +70,7 @@ namespace Obrefen.UAT.ServerCore
 			{
 				throw e;
 			}
-			return 0;
+			return (int)enErrorCodes.UAT_SUCCESS;
 		}
 
 
@@ -107,7 +107,7 @@ namespace Obrefen.UAT.ServerCore
 				throw e;
 			}
 
-			return 0;
+			return (int)enErrorCodes.UAT_SUCCESS;
 		}
 
 		//===================================================
@@ -147,7 +147,7 @@ namespace Obrefen.UAT.ServerCore
 				throw e;
 			}
 
-			return 0;
+			return (int)enErrorCodes.UAT_SUCCESS;
 		}
 
 		//===================================================
@@ -176,7 +176,7 @@ namespace Obrefen.UAT.ServerCore
 				throw e;
 			}
 
-			return 0;
+			return (int)enErrorCodes.UAT_SUCCESS;
 		}
 
 		//===================================================
@@ -225,7 +225,7 @@ namespace Obrefen.UAT.ServerCore
 			{
 				throw e;
 			}
-			return 0;
+			return (int)enErrorCodes.UAT_SUCCESS;
 		}
 
 		//===================================================
@@ -271,7 +271,7 @@ namespace Obrefen.UAT.ServerCore
 				throw e;
 			}
 
-			return 0;
+			return (int)enErrorCodes.UAT_SUCCESS;
 		}
 
 		//===================================================
@@ -306,7 +306,7 @@ namespace Obrefen.UAT.ServerCore
 				throw exc;
 			}
 
-			return 0;
+			return (int)enErrorCodes.UAT_SUCCESS;
 		}
 
 		//===================================================
@@ -339,7 +339,7 @@ namespace Obrefen.UAT.ServerCore
 			{
 				throw exc;
 			}
-			return 0;
+			return (int)enErrorCodes.UAT_SUCCESS;
 		}
 
 		//===============================
@@ -357,7 +357,7 @@ namespace Obrefen.UAT.ServerCore
 			{
 				return 70;
 			}
-			return 0;
+			return (int)enErrorCodes.UAT_SUCCESS;
 		}
 
 	}

@@ -32,7 +32,7 @@ namespace Obrefen.UAT.ServerCore
 			{
 				throw exception;
 			}
-			return 0;
+			return (int)enErrorCodes.UAT_SUCCESS;
 		}
 
 		public int AddPrintersToGroup(string printers, string groupName)
@@ -66,7 +66,7 @@ namespace Obrefen.UAT.ServerCore
 			{
 				throw exception;
 			}
-			return 0;
+			return (int)enErrorCodes.UAT_SUCCESS;
 		}
 
 		public int AddPrinterToGroups(string printerMacAddress, string groups)
@@ -100,7 +100,7 @@ namespace Obrefen.UAT.ServerCore
 			{
 				throw exception;
 			}
-			return 0;
+			return (int)enErrorCodes.UAT_SUCCESS;
 		}
 
         public int RemovePrinterFromGroup(string printerMacAddress, string groupName,bool isManualImport)
@@ -126,7 +126,7 @@ namespace Obrefen.UAT.ServerCore
 			{
 				throw exception;
 			}
-			return 0;
+			return (int)enErrorCodes.UAT_SUCCESS;
 		}
 
 		public int RemovePrinterGroup(string groupName)
@@ -148,7 +148,7 @@ namespace Obrefen.UAT.ServerCore
 			{
 				throw exception;
 			}
-			return 0;
+			return (int)enErrorCodes.UAT_SUCCESS;
 		}
 
 		public int RenamePrinterGroup(string oldGroupName, string newGroupName)
@@ -178,7 +178,7 @@ namespace Obrefen.UAT.ServerCore
 			{
 				throw exception;
 			}
-			return 0;
+			return (int)enErrorCodes.UAT_SUCCESS;
 		}
 
         public int MovePrinter(string printerMacAddress, string srcGroup, string dstGroup)
@@ -212,7 +212,7 @@ namespace Obrefen.UAT.ServerCore
 			{
 				throw exception;
 			}
-			return 0;
+			return (int)enErrorCodes.UAT_SUCCESS;
 		}
 
 		public int GetPrinterGroups(out string printerGroups)
@@ -232,7 +232,7 @@ namespace Obrefen.UAT.ServerCore
 			{
 				throw exception;
 			}
-			return 0;
+			return (int)enErrorCodes.UAT_SUCCESS;
 		}
 
 		public int GetPrinterGroup(string printerGroupName, out string printerGroup)
@@ -257,7 +257,7 @@ namespace Obrefen.UAT.ServerCore
 			{
 				throw exception;
 			}
-			return 0;
+			return (int)enErrorCodes.UAT_SUCCESS;
 		}
 
 		private CPrinterGroupCollection DeSerializePrinterGroupCollection(string printerGroups)

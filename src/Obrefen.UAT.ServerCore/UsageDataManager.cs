@@ -473,7 +473,7 @@ namespace Obrefen.UAT.ServerCore
 		{			
 			CUATConfig config = new CUATConfig();
 			IsMediaCost = config.IsIncludeMediaCost(printerModel);
-			return 0;
+			return (int)enPgmErrorCode.UM_SUCCESS;
 		}
 
 		public int ImportJAR(string macAddress,string printerName,string printerIPAddress,string xmlFile)
