@@ -44,7 +44,7 @@ namespace Obrefen.UAT.ServerCore
         /// <returns>returns file location of downloaded data files</returns>
         public override string  DownloadJobRecords(CPrinter printer)
         {
-            WebClient myWebClient = new WebClient();
+            using WebClient myWebClient = new WebClient();
             string url;
             string filePath = "";
             try

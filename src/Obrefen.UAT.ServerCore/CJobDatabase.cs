@@ -602,6 +602,7 @@ namespace Obrefen.UAT.ServerCore
                     usageRecord.JAT_TOTAL_JOB_COST = Convert.ToDouble((tempStrForConversion == "" ? null : tempStrForConversion));
 
                     CConsumableCostCollection consumableCostCollection = consumableCostQuery.GetConsumablesCost(usageRecord.PRINTER_MODEL, usageRecord.JAT_END_TIME);
+                    consumableCapacityCollection = consumableCostQuery.GetConsumableCapacities(usageRecord.PRINTER_MODEL);
                     CalculateCost(usageRecord, consumableCostCollection, consumableCapacityCollection, out mediaCost, out totalJobCost);
 
                     if (usageRecord.JAT_MEDIA_COST != mediaCost)
@@ -2005,7 +2006,7 @@ namespace Obrefen.UAT.ServerCore
                     totalJobs++;
                     totalSheets += usageRecord.JAT_SHEETS_PRINTED;
                     totalCost += usageRecord.JAT_TOTAL_JOB_COST;
-                    if (string.Compare(usageRecord.JAT_MEDIA_TYPE, 0, mediaTransparency, 0, usageRecord.JAT_MEDIA_TYPE.Length, true) == 0)
+                    if (string.Compare(usageRecord.JAT_MEDIA_TYPE, 0, mediaTransparency, 0, mediaTransparency.Length, true) == 0)
                     {
                         totalTransparencyCost += usageRecord.JAT_TOTAL_JOB_COST;
                         totalTransparencyJobs += usageRecord.JAT_SHEETS_PRINTED;
@@ -2229,12 +2230,12 @@ namespace Obrefen.UAT.ServerCore
 
                         if (noFilterFirsTime == true)
 						{
-							filter = "JAT_PROTOCOL= ''  OR JAT_PROTOCOL LIKE '*" + proto + "*'";
+							filter = "JAT_PROTOCOL= ''  OR JAT_PROTOCOL LIKE '*" + FixQuotes(proto) + "*'";
 							noFilterFirsTime = false;
 						}
 						else
 						{
-							filter = filter +' '+"OR JAT_PROTOCOL LIKE '*" + proto + "*'"; //Using "*" character for partial search. //Leaving a white space after or for '*'.
+							filter = filter +' '+"OR JAT_PROTOCOL LIKE '*" + FixQuotes(proto) + "*'"; //Using "*" character for partial search. //Leaving a white space after or for '*'.
 						}
                     }
                 }
@@ -2269,25 +2270,25 @@ namespace Obrefen.UAT.ServerCore
 
                             if (noFilterFirsTime)
                             {
-                                filter = "JAT_MEDIA_TYPE+' '+JAT_MEDIA_SIZE='" + med + "'";
-                                filter = filter + ' ' + "OR JAT_CUSTOM_TYPE+' '+JAT_MEDIA_SIZE='" + med + "'";
+                                filter = "JAT_MEDIA_TYPE+' '+JAT_MEDIA_SIZE='" + FixQuotes(med) + "'";
+                                filter = filter + ' ' + "OR JAT_CUSTOM_TYPE+' '+JAT_MEDIA_SIZE='" + FixQuotes(med) + "'";
                                 if (med.StartsWith(plainpaper))
                                 {
                                     custom = med.Replace(med.Substring(0, plainpaper.Length), paper);
-                                    filter = filter + ' ' + "OR JAT_MEDIA_TYPE+' '+JAT_MEDIA_SIZE='" + custom + "'";
-                                    filter = filter + ' ' + "OR JAT_CUSTOM_TYPE+' '+JAT_CUSTOM_TYPE='" + custom + "'";
+                                    filter = filter + ' ' + "OR JAT_MEDIA_TYPE+' '+JAT_MEDIA_SIZE='" + FixQuotes(custom) + "'";
+                                    filter = filter + ' ' + "OR JAT_CUSTOM_TYPE+' '+JAT_MEDIA_SIZE='" + FixQuotes(custom) + "'";
                                 }
                                 noFilterFirsTime = false;
                             }
                             else
                             {
-                                filter = filter + ' ' + "OR JAT_MEDIA_TYPE+' '+JAT_MEDIA_SIZE='" + med + "'";
-                                filter = filter + ' ' + "OR JAT_CUSTOM_TYPE+' '+JAT_MEDIA_SIZE='" + med + "'";
+                                filter = filter + ' ' + "OR JAT_MEDIA_TYPE+' '+JAT_MEDIA_SIZE='" + FixQuotes(med) + "'";
+                                filter = filter + ' ' + "OR JAT_CUSTOM_TYPE+' '+JAT_MEDIA_SIZE='" + FixQuotes(med) + "'";
                                 if (med.StartsWith(plainpaper))
                                 {
                                     custom = med.Replace(med.Substring(0, plainpaper.Length), paper);
-                                    filter = filter + ' ' + "OR JAT_MEDIA_TYPE+' '+JAT_MEDIA_SIZE='" + custom + "'";
-                                    filter = filter + ' ' + "OR JAT_CUSTOM_TYPE+' '+JAT_CUSTOM_TYPE='" + custom + "'";
+                                    filter = filter + ' ' + "OR JAT_MEDIA_TYPE+' '+JAT_MEDIA_SIZE='" + FixQuotes(custom) + "'";
+                                    filter = filter + ' ' + "OR JAT_CUSTOM_TYPE+' '+JAT_MEDIA_SIZE='" + FixQuotes(custom) + "'";
                                 }
                             }
                         }

@@ -114,6 +114,7 @@ namespace Obrefen.UAT.ServerCore
 						if( jobDataDownloadThread.DownloadStatus == JOB_DATA_DOWNLOAD_STATUS.JobDataDownloadDateMismatch ||
 							jobDataDownloadThread.DownloadStatus == JOB_DATA_DOWNLOAD_STATUS.JobDataDownloadComplete ||
 							jobDataDownloadThread.DownloadStatus == JOB_DATA_DOWNLOAD_STATUS.JobDataDownloadFailure ||
+							jobDataDownloadThread.DownloadStatus == JOB_DATA_DOWNLOAD_STATUS.JobDataDownloadDisabled ||
 							jobDataDownloadThread.DownloadStatus == JOB_DATA_DOWNLOAD_STATUS.JobDataDownloadNoRecordsToUpdate)
 						{
 							//If the Download is completed then remove it from the Hash Table and 
