@@ -178,7 +178,7 @@ namespace Obrefen.UAT.ServerCore
 				Int32 lang = GetLocaleInfo(LOCALE_SYSTEM_DEFAULT,LOCALE_SISO639LANGNAME,null,0);
 				string lang2 = new string(' ',lang);
 				GetLocaleInfo(LOCALE_SYSTEM_DEFAULT,LOCALE_SISO639LANGNAME,lang2,lang);
-				lang2 = lang2.Remove(2,(lang-2));
+				lang2 = lang2.Remove(lang-1,1);
 				
 				CultureInfo cInfo = new CultureInfo(lang2 +  "-" + locale2.ToUpper());
 				NumberFormatInfo nfi = cInfo.NumberFormat;

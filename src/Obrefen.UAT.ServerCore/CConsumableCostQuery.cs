@@ -199,6 +199,8 @@ namespace Obrefen.UAT.ServerCore
 			int index;
 			Obrefen.UAT.UATDataManager.CUATDataSet uatDataSet = null;
             Obrefen.UAT.BusinessObjects.CConsumableCost existingCost = null;
+			if (printerModels == null || printerModels.Count == 0)
+				return consumableCostCollection;
 
 			try
 			{
@@ -573,6 +575,7 @@ namespace Obrefen.UAT.ServerCore
 				
 				foreach(Obrefen.UAT.BusinessObjects.CConsumableCost l_consumableCost in consumableCostCollection)
 				{
+					bChanged = false;
 					dataSet.Tables["COST_TABLE"].Rows.Clear();
 					strSqlCommand = string.Format("SELECT * FROM {0} WHERE ({1} = '{2}' AND {3} = '{4}');", "COST_TABLE", "PRINTER_MODEL", EscapeSqlValue(l_consumableCost.PrinterModel), "CT_CONSU_NAME", EscapeSqlValue(l_consumableCost.ConsumableName));
 					
@@ -862,6 +865,8 @@ namespace Obrefen.UAT.ServerCore
 			Obrefen.UAT.BusinessObjects.CConsumableCapacityCollection capacityCollection = new Obrefen.UAT.BusinessObjects.CConsumableCapacityCollection();
 			int nReturn;
 			Obrefen.UAT.UATDataManager.CUATDataSet uatDataSet = null;
+			if (printerModels.Count == 0)
+				return capacityCollection;
 
 			try
 			{					

@@ -126,6 +126,8 @@ namespace Obrefen.UAT.ServerCore
             CUATDataSet	objCUATDataSet = null;
 
             enErrorCodes enRetVal;
+            if (printerMacAddresses.Count == 0)
+                return objCNonSuppliesCostCollection;
 	
             try
             {

@@ -55,7 +55,7 @@ namespace Obrefen.UAT.ServerCore
 
                 System.Data.DataRow drEmpty = dsList.Tables["GROUPS"].NewRow();
 
-                if (groupName.Length > 255) groupName = groupName.Remove(254, groupName.Length - 255);
+                if (groupName.Length > 255) groupName = groupName.Remove(255, groupName.Length - 255);
 
                 if (groupName.Length == 255)
                 {
@@ -252,6 +252,11 @@ namespace Obrefen.UAT.ServerCore
                     if (iRetVal != 0)
                     {
                         throw new UATException(enErrorCodes.UAT_DATABASE_ERROR);
+                    }
+
+                    if (dsList.Tables["GROUPS"].Rows.Count == 0)
+                    {
+                        throw new UATException(enErrorCodes.UAT_PRINTER_GROUP_DOES_NOT_EXIST);
                     }
 
                     strQuery = String.Format("SELECT * FROM {0} WHERE {1} = '{2}' AND {3} = '{4}';",
@@ -785,8 +790,8 @@ namespace Obrefen.UAT.ServerCore
                     throw new UATException(enErrorCodes.UAT_DATABASE_ERROR);
                 }
 
-                if ( !newGroupName.Trim().ToLower().Equals(oldGroupName) && 
-                    !newGroupName.Trim().ToUpper().Equals(oldGroupName) &&
+                if ( !newGroupName.Trim().ToLower().Equals(oldGroupName.ToLower()) && 
+                    !newGroupName.Trim().ToUpper().Equals(oldGroupName.ToUpper()) &&
                     dsList.Tables["GROUPS"].Rows.Count != 0)
                 {
                     throw new UATException(enErrorCodes.UAT_CANNOT_RENAME_GROUP);
@@ -905,7 +910,7 @@ namespace Obrefen.UAT.ServerCore
                 foreach (System.Data.DataRow dr in dsList.Tables["PRINTER_GROUP"].Rows)
                 {
                     if (dr["GROUP_ID"].ToString() == strSrcID &&
-                        String.Compare(dr["MAC_ADDRESS"].ToString(), printerMacAddress) == 0)
+                        String.Compare(dr["MAC_ADDRESS"].ToString(), printerMacAddress, true) == 0)
                     {
                         srcIsModelGroup = dr["IS_MODEL_GROUP"].ToString();
                         break;

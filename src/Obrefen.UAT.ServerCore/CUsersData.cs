@@ -63,7 +63,7 @@ namespace Obrefen.UAT.ServerCore
 				
 				if(groupName.Length > 255)
 				{	
-						groupName = groupName.Remove(254,(groupName.Length-255));
+						groupName = groupName.Remove(255,(groupName.Length-255));
 				}
 				
 					
@@ -402,6 +402,11 @@ namespace Obrefen.UAT.ServerCore
 						UATException	e = new UATException(enErrorCodes.ErDataTable);
 						throw e;
 					}
+					if (ds.Tables[CDBTables.GROUPS_TABLE].Rows.Count == 0)
+					{
+						UATException	e = new UATException(enErrorCodes.GroupNotFound);
+						throw e;
+					}
 					groupID = ds.Tables[CDBTables.GROUPS_TABLE].Rows[0][CDBFields.GROUPID_FIELD].ToString();
 
 
@@ -515,7 +520,7 @@ namespace Obrefen.UAT.ServerCore
 				}
 				if (ds.Tables[CDBTables.GROUPS_TABLE].Rows.Count == 0)
 				{
-					UATException	e = new UATException(enErrorCodes.UserNotFound);
+					UATException	e = new UATException(enErrorCodes.GroupNotFound);
 					throw e;
 				}
 				groupID = ds.Tables[CDBTables.GROUPS_TABLE].Rows[0][CDBFields.GROUPID_FIELD].ToString();
@@ -750,8 +755,8 @@ namespace Obrefen.UAT.ServerCore
 					throw e;
 				}
 
-				if (!newGroupName.Trim().ToLower().Equals(oldGroupName)
-					&& !newGroupName.Trim().ToUpper().Equals(oldGroupName)
+				if (!newGroupName.Trim().ToLower().Equals(oldGroupName.ToLower())
+					&& !newGroupName.Trim().ToUpper().Equals(oldGroupName.ToUpper())
 					&& ds.Tables[CDBTables.GROUPS_TABLE].Rows.Count != 0)
 				{
 					UATException	e = new UATException(enErrorCodes.GroupNameExists);

@@ -213,7 +213,7 @@ namespace Obrefen.UAT.ServerCore
             try
             {
                 CScheduleConfigFile scheduleData = CScheduleConfigFile.DeSerializeScheduleConfigFile();
-                JobDataDownloadSchedule tempSchedule = new JobDataDownloadSchedule();
+                JobDataDownloadSchedule tempSchedule = null;
                 int index = 0;
                 foreach (JobDataDownloadSchedule downloadSch in scheduleData.JobDownloadSchedules)
                 {
@@ -751,7 +751,7 @@ namespace Obrefen.UAT.ServerCore
                     lock (typeof(CScheduleConfigFile))
                     {
                         XmlSerializer schedSerializer = new XmlSerializer(typeof(CScheduleConfigFile));
-                        XmlTextReader configReader = new XmlTextReader(UAT_SCHEDULE_CONFIG_FILE);
+                        using XmlTextReader configReader = new XmlTextReader(UAT_SCHEDULE_CONFIG_FILE);
                         configReader.XmlResolver = null;
                         scheduleConfigFileInstance = (CScheduleConfigFile)schedSerializer.Deserialize(configReader);
                         configReader.Close();
@@ -776,7 +776,7 @@ namespace Obrefen.UAT.ServerCore
                     lock (typeof(CScheduleConfigFile))
                     {
                         XmlSerializer schedSerializer = new XmlSerializer(typeof(CScheduleConfigFile));
-                        XmlTextWriter configWriter = new XmlTextWriter(new System.IO.StreamWriter(UAT_SCHEDULE_CONFIG_FILE));
+                        using XmlTextWriter configWriter = new XmlTextWriter(new System.IO.StreamWriter(UAT_SCHEDULE_CONFIG_FILE));
                         configWriter.Formatting = Formatting.Indented;
                         configWriter.Indentation = 5;
                         schedSerializer.Serialize(configWriter, scheduleConfigFile);

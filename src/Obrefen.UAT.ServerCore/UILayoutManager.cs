@@ -123,7 +123,7 @@ namespace Obrefen.UAT.ServerCore
 			}
 			if(layout == null || layout == "")
 			{
-				return (int)enPgmErrorCode.UM_INVALID_UI_LAYOUT_NAME;
+				return (int)enPgmErrorCode.ERROR_XML_INVALID;
 			}
 
 			try
