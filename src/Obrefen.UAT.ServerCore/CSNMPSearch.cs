@@ -1011,7 +1011,7 @@ namespace Obrefen.UAT.ServerCore
         
         public int GetReferenceCount(int rType)
         {
-            lock (this)
+            lock (typeof(CRefManager))
             {
                 switch (rType)
                 {
@@ -1031,7 +1031,8 @@ namespace Obrefen.UAT.ServerCore
 
         public void SetReferenceCount(int rval)
         {
-            referenceCount = rval;
+            lock (typeof(CRefManager))
+                referenceCount = rval;
         }
     }
 }

@@ -186,7 +186,7 @@ namespace Obrefen.UAT.ServerCore
 					{
 						strColl.Add(Win32IPConfig.GetBroadcastAddress(subNets[i], subnetmask));	
 					}
-					if (subNets[i].EndsWith(".255") && subNets[i] != "255.255.255.255")
+					if (subNets[i] != null && subNets[i].EndsWith(".255") && subNets[i] != "255.255.255.255")
 					{
 						strColl.Add(subNets[i]);	
 					}
@@ -452,10 +452,10 @@ namespace Obrefen.UAT.ServerCore
             CUATConfigFile configFile=new CUATConfigFile();
             try
             {
-                lock (this)
+                lock (typeof(CUATConfig))
                 {
                     XmlSerializer xmlSerializer=new XmlSerializer(typeof(CUATConfigFile));
-                    XmlTextReader xmlReader=new XmlTextReader(UAT_CONFIG_FILE);
+                    using XmlTextReader xmlReader=new XmlTextReader(UAT_CONFIG_FILE);
                     xmlReader.XmlResolver=null;
                     configFile=(CUATConfigFile)xmlSerializer.Deserialize(xmlReader);
                     xmlReader.Close();
@@ -477,10 +477,10 @@ namespace Obrefen.UAT.ServerCore
         {
             try
             {
-                lock (this)
+                lock (typeof(CUATConfig))
                 {
                     XmlSerializer xmlSerializer=new XmlSerializer(typeof(CUATConfigFile));
-                    XmlTextWriter xmlWriter=new XmlTextWriter(new StreamWriter(UAT_CONFIG_FILE));
+                    using XmlTextWriter xmlWriter=new XmlTextWriter(new StreamWriter(UAT_CONFIG_FILE));
                     xmlWriter.Formatting=Formatting.Indented;
                     xmlWriter.Indentation=5;
                     xmlSerializer.Serialize(xmlWriter, configFile);

@@ -61,9 +61,11 @@ namespace Obrefen.UAT.ServerCore
 					if (!IPAddress.IsLoopback(ipAddress))
 					{
 						IPAddress subnetMask = new IPAddress(ipAddrRows[i].dwMask);
+						Marshal.FreeHGlobal(pIpAddrTable);
 						return subnetMask.ToString();
 					}
 				}
+				Marshal.FreeHGlobal(pIpAddrTable);
 			}
 			catch (Exception exc)
 			{
@@ -500,10 +502,10 @@ namespace Obrefen.UAT.ServerCore
 		{
 			try
 			{
-				lock(this)
+				lock(typeof(CUATDiscovery))
 				{
 					XmlSerializer serializer = new XmlSerializer(typeof(CPrinterGroupCollection));
-					XmlWriter w = new XmlTextWriter(new StreamWriter(
+					using XmlWriter w = new XmlTextWriter(new StreamWriter(
 						NEW_PRINTER_MODELS_FILE));
 					serializer.Serialize(w, prnGroupCollection);
 					w.Close();
@@ -531,7 +533,7 @@ namespace Obrefen.UAT.ServerCore
 				lock(typeof(CUATDiscovery))
 				{
 					XmlSerializer serializer = new XmlSerializer(typeof(CPrinterGroupCollection));
-					XmlTextReader r = new XmlTextReader(NEW_PRINTER_MODELS_FILE);
+					using XmlTextReader r = new XmlTextReader(NEW_PRINTER_MODELS_FILE);
 					r.XmlResolver = null;
 					r.DtdProcessing = DtdProcessing.Prohibit;
 					printerGroupCollection = (CPrinterGroupCollection) serializer.Deserialize(r);
